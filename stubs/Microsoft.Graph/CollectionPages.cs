@@ -1,0 +1,29 @@
+// Stand-in for the collection pages of the Microsoft.Graph v4 SDK (see Entities.cs for why).
+// A page is the list of entities one GET returned; the in-memory tenant answers in one page.
+using System.Collections.Generic;
+
+namespace Microsoft.Graph
+{
+    public interface ICollectionPage<T> : IList<T> { }
+
+    public class CollectionPage<T> : List<T>, ICollectionPage<T>
+    {
+        public CollectionPage() { }
+        public CollectionPage(IEnumerable<T> items) : base(items) { }
+    }
+
+    public interface IUserJoinedTeamsCollectionPage : ICollectionPage<Team> { }
+    public class UserJoinedTeamsCollectionPage : CollectionPage<Team>, IUserJoinedTeamsCollectionPage { }
+
+    public interface ITeamChannelsCollectionPage : ICollectionPage<Channel> { }
+    public class TeamChannelsCollectionPage : CollectionPage<Channel>, ITeamChannelsCollectionPage { }
+
+    public interface IGraphServiceOrganizationCollectionPage : ICollectionPage<Organization> { }
+    public class GraphServiceOrganizationCollectionPage : CollectionPage<Organization>, IGraphServiceOrganizationCollectionPage { }
+
+    public interface IDriveItemChildrenCollectionPage : ICollectionPage<DriveItem> { }
+    public class DriveItemChildrenCollectionPage : CollectionPage<DriveItem>, IDriveItemChildrenCollectionPage { }
+
+    public interface IChatMessageHostedContentsCollectionPage : ICollectionPage<ChatMessageHostedContent> { }
+    public class ChatMessageHostedContentsCollectionPage : CollectionPage<ChatMessageHostedContent>, IChatMessageHostedContentsCollectionPage { }
+}
