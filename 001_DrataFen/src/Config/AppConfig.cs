@@ -1,5 +1,4 @@
 using DrataFen.Enums;
-using DrataFen.FrameworkExtensions;
 using System;
 using System.Configuration;
 using System.ComponentModel;
@@ -145,7 +144,7 @@ namespace DrataFen.Config
         {
             if (!System.IO.File.Exists(ExtConfigPoint))
             {
-                File.Copy(AppDomain.CurrentDomain.SetupInformation.ConfigurationFile, ExtConfigPoint);
+                CopyDefaultConfig();
             }
             var fileMap = new ExeConfigurationFileMap();
             fileMap.ExeConfigFilename = ExtConfigPoint;
@@ -155,9 +154,7 @@ namespace DrataFen.Config
                 var kVal = config.AppSettings.Settings[key];
                 if (kVal == null || kVal.Value == null)
                 {
-                    System.Configuration.Configuration oldconfig = ConfigurationManager.OpenExeConfiguration(ConfigurationUserLevel.None);
-                    var val = oldconfig.AppSettings.Settings[key].Value;
-                    config.AppSettings.Settings.Add(key, val);
+                    config.AppSettings.Settings.Add(key, value);
                     config.Save();
                 }
                 else
@@ -169,9 +166,7 @@ namespace DrataFen.Config
             }
             catch (Exception ex)
             {
-                System.Configuration.Configuration oldconfig = ConfigurationManager.OpenExeConfiguration(ConfigurationUserLevel.None);
-                var val = oldconfig.AppSettings.Settings[key].Value;
-                config.AppSettings.Settings.Add(key, val);
+                config.AppSettings.Settings.Add(key, value);
                 config.Save();
             }
         }
@@ -191,8 +186,7 @@ namespace DrataFen.Config
 
         /// <summary>
         /// Decimal is tried first, and hex is used only when that throws. For example, "ff" is not
-        /// decimal, so it reads as 255. setInt writes hex, so any value written through it is later
-        /// read as decimal first.
+        /// decimal, so it reads as 255. setInt writes decimal.
         /// </summary>
         static int getInt(string key)
         {
@@ -207,7 +201,7 @@ namespace DrataFen.Config
         }
         static void setInt(string key, int value)
         {
-            setValueExt(key, Convert.ToString(value, 16));
+            setValueExt(key, value.ToString());
         }
 
         /// <summary>
@@ -496,9 +490,6 @@ namespace DrataFen.Config
             set { setValue("last_saved_folder", value); }
         }
 
-        /// <summary>
-        /// Written as hex but read decimal-first through getInt.
-        /// </summary>
         public static int default_text_size
         {
             get { return getInt("default_text_size"); }

@@ -1,7 +1,6 @@
 using DrataFen.Config;
 using System.IO;
 using System.Runtime.CompilerServices;
-using Windows.Storage;
 
 namespace DrataFen.ViewModels
 {

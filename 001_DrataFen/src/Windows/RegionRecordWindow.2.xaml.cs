@@ -3,15 +3,9 @@ using DrataFen.Config;
 using DrataFen.Drawings;
 using DrataFen.Enums;
 using DrataFen.Helpers;
-using DrataFen.Meta.Motiff;
-using DrataFen.SliderItems;
-using DrataFen.Updater;
-using DrataFen.Updater.webservices;
-using DrataFen.Updater.webservices.Model;
 using DrataFen.Windows.Controls;
 using MahApps.Metro.Controls;
 using MahApps.Metro.IconPacks;
-using Ookii.Dialogs.Wpf;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
@@ -28,7 +22,6 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Media;
 using System.Windows.Media.Animation;
-using Xceed.Wpf.Toolkit;
 using Color = System.Windows.Media.Color;
 using Cursors = System.Windows.Input.Cursors;
 using DataFormats = System.Windows.DataFormats;
@@ -54,7 +47,6 @@ using MouseEventArgs = System.Windows.Input.MouseEventArgs;
 using System.Windows.Forms;
 using SysColor = System.Drawing.Color;
 using System.Windows.Media.Effects;
-using SharpDX.Win32;
 using NAudio.CoreAudioApi;
 using NAudio.Wave;
 using System.IO.MemoryMappedFiles;
@@ -62,7 +54,6 @@ using static DrataFen.Capture.RegionCapture;
 using System.Media;
 using System.Windows.Resources;
 using System.Windows.Threading;
-using DrataFen.TrimmingUI.Trimming;
 using System.Windows.Ink;
 using System.Windows.Shapes;
 using Clipboard = System.Windows.Clipboard;
@@ -71,9 +62,6 @@ using Path = System.IO.Path;
 using static System.Windows.Forms.VisualStyles.VisualStyleElement.TrackBar;
 using System.Windows.Markup;
 using static MahApps.Metro.Controls.NumericUpDown;
-using DrataFen.ViewModels;
-using DrataFen.ViewModels.Windows.Controls;
-using DrataFen.Windows.Recorder;
 
 namespace DrataFen.Windows
 {
@@ -532,7 +520,7 @@ namespace DrataFen.Windows
                 {
                     e.Handled = true;
                     setP1();
-                    // Relies on Selecting coming right after Ready in the enum order.
+                    // Relies on Intermediate coming right after Ready in the enum order.
                     State += 1;
                     this.PreviewMouseLeftButtonDown -= RC_MouseLeftDown;
                     this.MouseLeftButtonDown += RC_MouseLeftDown;
@@ -897,6 +885,7 @@ namespace DrataFen.Windows
             if (sw != null)
             {
                 sw.Deleted += Sw_Deleted;
+                sw.ShapeClicked += Sw_ShapeClicked;
             }
         }
 
@@ -945,6 +934,7 @@ namespace DrataFen.Windows
                     if (sw is not null)
                     {
                         sw.Deleted += Sw_Deleted;
+                        sw.ShapeClicked += Sw_ShapeClicked;
                         if ((sw.Shape as DrawingShape) is StepDrawingShape)
                         {
                             UpdateFixStepsButton();
@@ -965,6 +955,7 @@ namespace DrataFen.Windows
                     PlacedArrowShape.InvokeClick();
                     PlacedArrowShape.DragStart(null, e as MouseButtonEventArgs, (ArrowShape.DragMode.ResizeBR), true);
                     PlacedArrowShape.Deleted += ArrowShape_Deleted;
+                    PlacedArrowShape.ShapeClicked += Sw_ShapeClicked;
                 }
                 else
                 {

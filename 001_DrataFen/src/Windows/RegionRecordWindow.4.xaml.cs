@@ -1,17 +1,10 @@
 using Solvivia.SiliconCore.TeamsIntegration;
-using Solvivia.SiliconCore.TeamsIntegration.Config;
 using Solvivia.SiliconCore.TeamsIntegration.Models;
-using Solvivia.SiliconCore.TeamsIntegration.Requests;
-using Solvivia.SiliconCore.TeamsIntegration.Responses;
 using DrataFen.Config;
-using DrataFen.FFmpeg;
 using DrataFen.Helpers;
 using DrataFen.Native;
-using DrataFen.Service;
-using DrataFen.Services;
 using DrataFen.Windows.Childwindows;
 using DrataFen.Windows.Popups;
-using Gma.System.MouseKeyHook;
 using MahApps.Metro.IconPacks;
 using Microsoft.Graph;
 using Microsoft.Win32;
@@ -421,7 +414,7 @@ namespace DrataFen.Windows
                 DisposeShapes();
                 baseImage?.Dispose();
 
-                m_GlobalHook.MouseDown += M_GlobalHook_MouseDown;
+                m_GlobalHook.MouseDown -= M_GlobalHook_MouseDown;
                 m_GlobalHook.Dispose();
 
                 sr?.StopRecording();

@@ -79,7 +79,7 @@ namespace DrataFen.Windows
             }
             else
             {
-                var newFileName = Path.GetFileNameWithoutExtension(CaptureTasks.GetFilePath(ImageType.Animated, ""));
+                var newFileName = Path.GetFileName(CaptureTasks.GetFilePath(ImageType.Animated, ""));
                 RadBusyIndicator.IsBusy = true;
                 
                 // Records off the UI thread while the busy indicator is shown. The indicator is

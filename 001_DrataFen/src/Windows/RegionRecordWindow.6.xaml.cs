@@ -11,7 +11,6 @@ using DrataFen.Config;
 using DrataFen.Drawings;
 using DrataFen.Helpers;
 using DrataFen.Windows.Controls;
-using DrataFen.Windows.Drawing;
 using MahApps.Metro.Controls;
 using MahApps.Metro.IconPacks;
 using static DrataFen.Capture.CapUtil;

@@ -1,12 +1,9 @@
 using DrataFen;
 using DrataFen.Capture;
 using DrataFen.FFmpeg;
-using DrataFen.Models;
 using DrataFen.Enums;
 using DrataFen.Helpers;
 using DrataFen.Config;
-using CredentialManagement;
-using Gma.System.MouseKeyHook;
 using Microsoft.Win32;
 using System;
 using System.Drawing;
@@ -321,9 +318,9 @@ namespace DrataFen.Windows
                         myPath = new System.Windows.Shapes.Path();
                         System.Windows.Media.Color colour = System.Windows.Media.Colors.Yellow;
                         colour.A = 75;
-                        // This yellow brush is never assigned, so a left-click marker has only its
-                        // outline and no fill.
+                        // A left-click marker is filled with this yellow brush.
                         System.Windows.Media.SolidColorBrush myBrush = new System.Windows.Media.SolidColorBrush(colour);
+                        myPath.Fill = myBrush;
                         myPath.Stroke = solviviabluebrush;
                         myPath.StrokeThickness = 2;
                     }
@@ -361,7 +358,9 @@ namespace DrataFen.Windows
                     }
 
                     myPath.Data = myEllipseGeometry;
-                    cvsMain.Children.Add(myPath);
+                    // The marker goes under the annotations, so Undo and Reset still find the
+                    // newest annotation as the last child.
+                    cvsMain.Children.Insert(0, myPath);
 
                     // Animate the circle by using a DoubleAnimation to 
                     // animate the RadiusX and RadiusY properties.
@@ -619,7 +618,7 @@ namespace DrataFen.Windows
             trimmingTimeStamps.Add(new Tuple<TimeSpan, TimeSpan>(firstTime, secondTime));
 
             timer.Stop();
-            waitTimer.Start();
+            waitTimer.Restart();
             recordingTimer.Stop();
 
             boxDims.Visibility = Visibility.Visible; ;
@@ -736,6 +735,9 @@ namespace DrataFen.Windows
             waitTimer.Reset();
             recordingTimer.Stop();
             trimmingTimeStamps.Clear();
+            recordingSeconds = new TimeSpan(0, 0, 0, 0);
+            firstTime = new TimeSpan(0, 0, 0, 0);
+            secondTime = new TimeSpan(0, 0, 0, 0);
             SetRecordingIcon();
             dimsSeperator2.Visibility = Visibility.Visible;
 

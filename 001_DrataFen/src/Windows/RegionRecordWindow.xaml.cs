@@ -1,17 +1,10 @@
-using DesktopToast;
 using DrataFen.Capture;
 using DrataFen.Config;
-using DrataFen.Engines;
 using DrataFen.Enums;
-using DrataFen.Exceptions;
 using DrataFen.Helpers;
-using DrataFen.Models;
-using DrataFen.Services;
-using DrataFen.UI.Dialogs;
 using MahApps.Metro.IconPacks;
 using NAudio.Wave;
 using Newtonsoft.Json;
-using NotificationsExtensions.Toasts;
 using System;
 using System.Linq;
 using System.Net.Http;
@@ -22,7 +15,6 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Media;
 using System.Windows.Shapes;
-using Telerik.Windows.Data;
 using Color = System.Windows.Media.Color;
 using Point = System.Windows.Point;
 using Size = System.Windows.Size;
@@ -180,7 +172,7 @@ namespace DrataFen.Windows
             // The area is fixed by the screen bounds, so the selection step is marked as done and
             // State advances past it without a drag.
             selectionMade = true;
-            State++;
+            State = RegionRecordState.Selected;
             // Clears the background set above, so the overlay no longer paints a cover across the
             // screens once the area is fixed.
             Background = null;
@@ -337,7 +329,7 @@ namespace DrataFen.Windows
             Point primary_tl = new Point(primaryScreen.X / scalingFactor, primaryScreen.Y / scalingFactor);
             Point primary_br = new Point((primaryScreen.X + primaryScreen.Width) / scalingFactor, (primaryScreen.Y + primaryScreen.Height) / scalingFactor);
             selectionMade = true;
-            State++;
+            State = RegionRecordState.Selected;
             Background = null;
             // The toolbox is anchored to the primary screen, not to the cut, so it stays on that
             // monitor while the cut spans every screen.

@@ -93,11 +93,14 @@ namespace DrataFen.Windows.Childwindows
 					// loading.
 					App.TeamsUser = App.TeamsClient.GetUser(false).Result;
 				}
-				catch (NoInternetException)
+				catch (AggregateException ex) when (ex.InnerException is NoInternetException)
 				{
-					App.TeamsClientApplication.Authenticated = false;
-					App.TeamsUser = null;
-					App.MainScreen.SetTeamsStatus();
+					this.Dispatcher.Invoke(() =>
+					{
+						App.TeamsClientApplication.Authenticated = false;
+						App.TeamsUser = null;
+						App.MainScreen.SetTeamsStatus();
+					});
 				}
 			};
 			backgroundWorker.RunWorkerCompleted += delegate (object o, RunWorkerCompletedEventArgs ea)
@@ -194,7 +197,7 @@ namespace DrataFen.Windows.Childwindows
 							// are shown as they are.
 							organization.Teams = App.TeamsClient.UpdateTeamsForOrganization(organization).Result;
 						}
-						catch (NoInternetException)
+						catch (AggregateException ex) when (ex.InnerException is NoInternetException)
 						{
 							// The auth state and main-window status are changed on the UI thread,
 							// because SetTeamsStatus updates the main screen.
@@ -277,11 +280,14 @@ namespace DrataFen.Windows.Childwindows
 							team.Channels?.Clear();
 							team = App.TeamsClient.UpdateChannelsForTeam(team).Result;
 						}
-						catch (NoInternetException)
+						catch (AggregateException ex) when (ex.InnerException is NoInternetException)
 						{
-							App.TeamsClientApplication.Authenticated = false;
-							App.TeamsUser = null;
-							App.MainScreen.SetTeamsStatus();
+							this.Dispatcher.Invoke(() =>
+							{
+								App.TeamsClientApplication.Authenticated = false;
+								App.TeamsUser = null;
+								App.MainScreen.SetTeamsStatus();
+							});
 						}
 					}
 

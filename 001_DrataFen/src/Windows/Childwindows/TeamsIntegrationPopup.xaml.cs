@@ -11,8 +11,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using Telerik.Windows.Controls;
-using Telerik.Windows.Controls.Input;
-using Telerik.Windows.Controls.Theming;
 
 namespace DrataFen.Windows.Childwindows
 {
@@ -78,13 +76,16 @@ namespace DrataFen.Windows.Childwindows
                     // Result blocks only this worker thread, not the UI thread.
                     App.TeamsUser = App.TeamsClient.GetUser().Result;
                 }
-                catch (NoInternetException)
+                catch (AggregateException ex) when (ex.InnerException is NoInternetException)
                 {
                     // Clearing the authenticated flag and the user makes every later Load method
                     // return without contacting the service.
-                    App.TeamsClientApplication.Authenticated = false;
-                    App.TeamsUser = null;
-                    App.MainScreen.SetTeamsStatus();
+                    this.Dispatcher.Invoke(() =>
+                    {
+                        App.TeamsClientApplication.Authenticated = false;
+                        App.TeamsUser = null;
+                        App.MainScreen.SetTeamsStatus();
+                    });
                 }
             };
 
@@ -162,7 +163,7 @@ namespace DrataFen.Windows.Childwindows
                         {
                             selectedOrg.Teams = App.TeamsClient.UpdateTeamsForOrganization(selectedOrg).Result;
                         }
-                        catch (NoInternetException)
+                        catch (AggregateException ex) when (ex.InnerException is NoInternetException)
                         {
                             // Invoke is synchronous, so Authenticated is already false when it is
                             // checked below, and the team list is then left unchanged.
@@ -245,13 +246,16 @@ namespace DrataFen.Windows.Childwindows
                             // its Channels are what get bound below.
                             selectedTeam = App.TeamsClient.UpdateChannelsForTeam(selectedTeam).Result;
                         }
-                        catch (NoInternetException)
+                        catch (AggregateException ex) when (ex.InnerException is NoInternetException)
                         {
-                            // These flags are set on the worker thread, unlike the team path,
-                            // which sets them through the dispatcher.
-                            App.TeamsClientApplication.Authenticated = false;
-                            App.TeamsUser = null;
-                            App.MainScreen.SetTeamsStatus();
+                            // These flags are set through the dispatcher, like the team path,
+                            // because SetTeamsStatus updates the main screen.
+                            this.Dispatcher.Invoke(() =>
+                            {
+                                App.TeamsClientApplication.Authenticated = false;
+                                App.TeamsUser = null;
+                                App.MainScreen.SetTeamsStatus();
+                            });
                         }
                     }
 

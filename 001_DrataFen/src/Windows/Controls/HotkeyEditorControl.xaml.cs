@@ -181,13 +181,12 @@ namespace DrataFen.Windows.Controls
                     isdefault);
             }
 
-            // Adds one warning per entry with a failed or missing registration. The message always
-            // names this control's HotkeyType, not item's type.
+            // Adds one warning per entry with a failed or missing registration.
             foreach (var item in Confs.Where(x => x.Registration == Registration.Error || x.Registration == Registration.Unregistered))
             {
                 App.MainScreen.Dispatcher.Invoke(() =>
                 {
-                    var warning = new WarningModel(WarningType.NoHotKeysConfigured, "Could not load hotkey for the \"" + HotkeyType.ToString().ToLower() + "\" action. This hotkey may be used by another app.", "Reset all hotkeys");
+                    var warning = new WarningModel(WarningType.NoHotKeysConfigured, "Could not load hotkey for the \"" + item.Type.ToString().ToLower() + "\" action. This hotkey may be used by another app.", "Reset all hotkeys");
                     App.MainScreen.UpdateNotifications(warning);
                 });
             }
@@ -332,7 +331,7 @@ namespace DrataFen.Windows.Controls
             {
                 App.MainScreen.Dispatcher.Invoke(() =>
                 {
-                    var warning = new WarningModel(WarningType.NoHotKeysConfigured, "Could not load hotkey for the \"" + HotkeyType.ToString().ToLower() + "\" action. This hotkey may be used by another app.", "Reset all hotkeys");
+                    var warning = new WarningModel(WarningType.NoHotKeysConfigured, "Could not load hotkey for the \"" + item.Type.ToString().ToLower() + "\" action. This hotkey may be used by another app.", "Reset all hotkeys");
                     App.MainScreen.UpdateNotifications(warning);
                 });
             }

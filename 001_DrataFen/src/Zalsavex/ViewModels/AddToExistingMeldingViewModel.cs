@@ -10,7 +10,6 @@ using System.Windows.Media.Imaging;
 using DrataFen.Config;
 using DrataFen.Extensions;
 using DrataFen.Helpers;
-using DrataFen.Interfaces;
 using Telerik.Windows.Controls;
 using Zalsavex.CallApplication.Model;
 

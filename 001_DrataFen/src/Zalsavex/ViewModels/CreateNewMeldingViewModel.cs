@@ -546,6 +546,7 @@ namespace DrataFen.Zalsavex.ViewModels
             CanEditReportedBy = createNewMeldingViewModel.canEditReportedBy;
             CanEditStatus = createNewMeldingViewModel.CanEditStatus;
             ImagesWithFilenames = createNewMeldingViewModel.ImagesWithFilenames;
+            AdditionalFiles = createNewMeldingViewModel.AdditionalFiles;
             // The required flags are assigned after the selections. Each setter reruns SetCanSend,
             // so CanSend ends up reflecting the copied flags together with the copied fields.
             IsEnvironmentRequired = createNewMeldingViewModel.IsEnvironmentRequired;
@@ -698,6 +699,11 @@ namespace DrataFen.Zalsavex.ViewModels
                 canSend = false;
             }
             if (SelectedPriority is null)
+            {
+                canSend = false;
+            }
+            // The request also reads the reporter and the source.
+            if (ReportedBy is null || SelectedSource is null)
             {
                 canSend = false;
             }

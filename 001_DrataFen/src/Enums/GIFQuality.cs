@@ -1,0 +1,10 @@
+namespace DrataFen.Enums
+{
+    /// <summary>
+    /// Encoding quality of GIF output. Stored as hex in the settings.
+    /// </summary>
+    public enum GIFQuality
+    {
+        Default
+    }
+}

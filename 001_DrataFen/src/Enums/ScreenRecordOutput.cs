@@ -1,0 +1,10 @@
+namespace DrataFen.Enums
+{
+    /// <summary>
+    /// What a screen recorder records with.
+    /// </summary>
+    public enum ScreenRecordOutput
+    {
+        FFmpeg
+    }
+}

@@ -1,0 +1,7 @@
+namespace DrataFen.Warnings
+{
+    public enum WarningType
+    {
+        NoHotKeysConfigured
+    }
+}

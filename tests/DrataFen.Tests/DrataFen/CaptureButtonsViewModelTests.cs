@@ -1,0 +1,79 @@
+using System.Collections.ObjectModel;
+using System.Windows.Input;
+using DrataFen.Hotkey;
+using DrataFen.Windows.Pages.SubPage;
+using Xunit;
+
+namespace DrataFen.Tests
+{
+    /// <summary>
+    /// Key and ModifierKeys come from WindowsBase, which Mono has; nothing here needs WPF itself.
+    /// </summary>
+    public class CaptureButtonsViewModelTests
+    {
+        private readonly CaptureButtonsViewModel empty = new CaptureButtonsViewModel(new ObservableCollection<HotkeyConf>());
+
+        [Fact]
+        public void Confs_become_the_models_and_labels_the_views_show()
+        {
+            var start = new HotkeyConf(HotkeyType.RecordingHotKeyType, 6, 0x48);
+            var fullscreen = new HotkeyConf(HotkeyType.Fullscreen, 9, 0x74);
+
+            var viewModel = new CaptureButtonsViewModel(new ObservableCollection<HotkeyConf> { start, fullscreen });
+
+            Assert.Same(start, viewModel.RecordingHotKeyConf);
+            Assert.Equal(Key.H, viewModel.RecordingHotKey.Key);
+            Assert.Equal(ModifierKeys.Control | ModifierKeys.Shift, viewModel.RecordingHotKey.Modifiers);
+            Assert.Equal("[CTRL+SHIFT+H]", viewModel.RecordingHotKeyString);
+            Assert.Same(fullscreen, viewModel.FullScreenConf);
+            Assert.Equal(Key.F5, viewModel.FullScreenHotKey.Key);
+            Assert.Equal(ModifierKeys.Alt | ModifierKeys.Windows, viewModel.FullScreenHotKey.Modifiers);
+            Assert.Null(viewModel.StopRecordingHotKey);
+            Assert.Null(viewModel.StopRecordingHotKeyString);
+        }
+
+        [Fact]
+        public void Only_a_registered_conf_shows_as_registered()
+        {
+            var registered = new HotkeyConf(HotkeyType.Region, 2, 0x52) { Registration = Registration.Registered };
+            var failed = new HotkeyConf(HotkeyType.Region, 2, 0x52) { Registration = Registration.Error };
+
+            Assert.True(empty.ConvertHotKeyConfToHotKey(registered).Registered);
+            Assert.False(empty.ConvertHotKeyConfToHotKey(failed).Registered);
+        }
+
+        [Theory]
+        [InlineData(0x41u, Key.A)]
+        [InlineData(0x5Au, Key.Z)]
+        [InlineData(0x30u, Key.D0)]
+        [InlineData(0x70u, Key.F1)]
+        [InlineData(0x87u, Key.F24)]
+        [InlineData(0x60u, Key.NumPad0)]
+        [InlineData(0x0Du, Key.Return)]
+        [InlineData(0x2Cu, Key.Snapshot)]
+        [InlineData(0xBBu, Key.OemPlus)]
+        [InlineData(0xFEu, Key.OemClear)]
+        [InlineData(0x10041u, Key.A)]
+        [InlineData(0u, Key.LeftAlt)]
+        [InlineData(0xFFu, Key.LeftAlt)]
+        public void Virtual_key_code_converts_to_Key(uint vkc, Key expected)
+        {
+            Assert.Equal(expected, empty.ConvertVkcToKey(vkc));
+        }
+
+        [Theory]
+        [InlineData(0u, ModifierKeys.None)]
+        [InlineData(1u, ModifierKeys.Alt)]
+        [InlineData(2u, ModifierKeys.Control)]
+        [InlineData(4u, ModifierKeys.Shift)]
+        [InlineData(8u, ModifierKeys.Windows)]
+        [InlineData(6u, ModifierKeys.Control | ModifierKeys.Shift)]
+        [InlineData(15u, ModifierKeys.Alt | ModifierKeys.Control | ModifierKeys.Shift | ModifierKeys.Windows)]
+        [InlineData(0x4002u, ModifierKeys.Control)]
+        [InlineData(0x10u, ModifierKeys.None)]
+        public void Modifier_mask_converts_to_ModifierKeys(uint mods, ModifierKeys expected)
+        {
+            Assert.Equal(expected, empty.ConvertModsToModifierKeys(mods));
+        }
+    }
+}
