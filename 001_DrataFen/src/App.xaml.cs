@@ -119,15 +119,16 @@ namespace DrataFen
         }
 
         /// <summary>
-        /// Global hotkeys: the recording starts open a record window, the recording keys act on the
-        /// open one as its buttons do, Show brings up the main window. Screenshot keys have no job
-        /// in this program.
+        /// Global hotkeys: the recording starts open a record window (the plain Recording key a
+        /// region one), the recording keys act on the open one as its buttons do, Show brings up
+        /// the main window. Screenshot keys have no job in this program.
         /// </summary>
         private void HotkeyConfig_HotkeyPressed(HotkeyType type)
         {
             switch (type)
             {
                 case HotkeyType.RegionRecording:
+                case HotkeyType.Recording:
                     MainPage.RecordRegion();
                     break;
                 case HotkeyType.ActiveScreenRecording:
@@ -174,7 +175,8 @@ namespace DrataFen
         {
             Current.Dispatcher.Invoke(() =>
             {
-                if (ActiveRecordWindow != null && (ActiveRecordWindow.State == RegionRecordState.Ready || ActiveRecordWindow.State == RegionRecordState.Intermediate || ActiveRecordWindow.State == RegionRecordState.Selected))
+                // The states before Recording are the ones of selecting the area.
+                if (ActiveRecordWindow != null && ActiveRecordWindow.State < RegionRecordState.Recording)
                 {
                     ActiveRecordWindow.Close();
                 }

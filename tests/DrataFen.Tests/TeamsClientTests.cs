@@ -162,7 +162,7 @@ namespace DrataFen.Tests
             var uploaded = await client.AddFile(captures, new MemoryStream(new byte[] { 1, 2, 3 }), TeamFileType.Image, "capture", "Screenshots");
             var png = new byte[] { 0x89, 0x50, 0x4E, 0x47 };
 
-            var webUrl = await client.PostChatMessageWithImageAttachment(support, captures, "See the capture", uploaded, png, 90, 160, "Open image");
+            var webUrl = await client.PostChatMessageWithImageAttachment(support, captures, "See the \"capture\"\n", uploaded, png, 90, 160, "Open image");
 
             var message = Assert.Single(tenant.GetMessages(support.Id, captures.Id));
             Assert.Equal(webUrl, message.WebUrl);
@@ -177,7 +177,7 @@ namespace DrataFen.Tests
                 card = XElement.Load(reader);
             }
             var body = card.Element("body").Elements().ToList();
-            Assert.Equal(new[] { "capture.png", "See the capture" }, body.Take(2).Select(e => (string)e.Element("text")));
+            Assert.Equal(new[] { "capture.png", "See the \"capture\"\n" }, body.Take(2).Select(e => (string)e.Element("text")));
             var image = body.Single(e => (string)e.Element("type") == "Image");
             Assert.Equal($"../hostedContents/{hosted.AdditionalData["@microsoft.graph.temporaryId"]}/$value", (string)image.Element("url"));
             Assert.Equal(uploaded.WebUrl, (string)image.Element("selectAction").Element("url"));

@@ -19,6 +19,12 @@ namespace DrataFen.Windows
     /// </summary>
     public static class TeamsShare
     {
+        /// <summary>
+        /// Folder in the channel's files that receives the recordings; creating it (or finding it)
+        /// also loads the channel's files folder, which the uploads need.
+        /// </summary>
+        private const string FolderName = "Recordings";
+
         public static async Task Handle(RegionRecordWindow window)
         {
             bool isGif = AppConfig.output_type == OutputType.Gif;
@@ -45,7 +51,7 @@ namespace DrataFen.Windows
                         {
                             capture.Item1.Save(gifStream, ImageFormat.Gif);
                             gifStream.Position = 0;
-                            uploaded = await App.TeamsClient.AddFile(window.selectedChannel, gifStream, TeamFileType.Gif, window.filename);
+                            uploaded = await App.TeamsClient.AddFile(window.selectedChannel, gifStream, TeamFileType.Gif, window.filename, FolderName);
                         }
                         still = ToPng(capture.Item1);
                         height = capture.Item1.Height;
@@ -54,7 +60,7 @@ namespace DrataFen.Windows
                     }
                     else
                     {
-                        uploaded = await App.TeamsClient.AddLargeFile(window.selectedChannel, capture.Item2, Path.GetFileName(capture.Item2));
+                        uploaded = await App.TeamsClient.AddLargeFile(window.selectedChannel, capture.Item2, Path.GetFileName(capture.Item2), FolderName);
                         using (var frame = await Task.Run(() => FirstFrame(capture.Item2)))
                         {
                             still = ToPng(frame);

@@ -225,9 +225,7 @@ namespace Solvivia.SiliconCore.TeamsIntegration.Models
             var jsonPayload = "";
 
 
-            // Values are inserted as they are, without JSON escaping. The file name, text and
-            // tooltip must not contain double quotes, backslashes or line breaks, or the card JSON
-            // becomes invalid.
+            // The user's text is JSON-escaped; the file name and tooltip are inserted as they are.
             jsonPayload = $@"{{
     ""$schema"": ""http://adaptivecards.io/schemas/adaptive-card.json"",
     ""type"": ""AdaptiveCard"",
@@ -243,7 +241,7 @@ namespace Solvivia.SiliconCore.TeamsIntegration.Models
         }},
         {{
             ""type"": ""TextBlock"",
-            ""text"": ""{text}"",
+            ""text"": ""{System.Web.HttpUtility.JavaScriptStringEncode(text)}"",
             ""isSubtle"": true,
             ""spacing"": ""Small"",
             ""wrap"": true,
