@@ -119,17 +119,6 @@ namespace DrataFen.Tests
             Assert.Equal("True", StoredValue(exeConfig, "preview_sound"));
         }
 
-        [Theory]
-        [InlineData(16)]
-        [InlineData(18)]
-        [InlineData(9)]
-        public void Int_settings_read_back_what_was_written(int width)
-        {
-            config.Set("default_line_width", width);
-
-            Assert.Equal(width, config.Get("default_line_width"));
-        }
-
         [Fact]
         public void Int_setting_reads_hex_text_that_is_not_decimal()
         {

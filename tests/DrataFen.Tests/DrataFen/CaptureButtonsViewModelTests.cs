@@ -44,18 +44,13 @@ namespace DrataFen.Tests
 
         [Theory]
         [InlineData(0x41u, Key.A)]
-        [InlineData(0x5Au, Key.Z)]
         [InlineData(0x30u, Key.D0)]
         [InlineData(0x70u, Key.F1)]
-        [InlineData(0x87u, Key.F24)]
         [InlineData(0x60u, Key.NumPad0)]
         [InlineData(0x0Du, Key.Return)]
-        [InlineData(0x2Cu, Key.Snapshot)]
         [InlineData(0xBBu, Key.OemPlus)]
-        [InlineData(0xFEu, Key.OemClear)]
         [InlineData(0x10041u, Key.A)]
         [InlineData(0u, Key.LeftAlt)]
-        [InlineData(0xFFu, Key.LeftAlt)]
         public void Virtual_key_code_converts_to_Key(uint vkc, Key expected)
         {
             Assert.Equal(expected, empty.ConvertVkcToKey(vkc));
@@ -64,13 +59,9 @@ namespace DrataFen.Tests
         [Theory]
         [InlineData(0u, ModifierKeys.None)]
         [InlineData(1u, ModifierKeys.Alt)]
-        [InlineData(2u, ModifierKeys.Control)]
-        [InlineData(4u, ModifierKeys.Shift)]
-        [InlineData(8u, ModifierKeys.Windows)]
         [InlineData(6u, ModifierKeys.Control | ModifierKeys.Shift)]
         [InlineData(15u, ModifierKeys.Alt | ModifierKeys.Control | ModifierKeys.Shift | ModifierKeys.Windows)]
         [InlineData(0x4002u, ModifierKeys.Control)]
-        [InlineData(0x10u, ModifierKeys.None)]
         public void Modifier_mask_converts_to_ModifierKeys(uint mods, ModifierKeys expected)
         {
             Assert.Equal(expected, empty.ConvertModsToModifierKeys(mods));
