@@ -138,7 +138,11 @@ namespace DrataFen
                     MainPage.RecordFullScreen();
                     break;
                 case HotkeyType.RecordingHotKeyType:
-                    ActiveRecordWindow?.StartRecording();
+                    // Like the record button: start from a selected area, or resume a pause.
+                    if (ActiveRecordWindow?.State == RegionRecordState.Selected || ActiveRecordWindow?.State == RegionRecordState.Paused)
+                    {
+                        ActiveRecordWindow.StartRecording();
+                    }
                     break;
                 case HotkeyType.StopRecordingHotKeyType:
                     if (ActiveRecordWindow?.State == RegionRecordState.Recording || ActiveRecordWindow?.State == RegionRecordState.Paused)

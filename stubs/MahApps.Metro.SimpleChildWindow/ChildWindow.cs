@@ -43,21 +43,15 @@ namespace MahApps.Metro.SimpleChildWindow
             set => SetValue(IsOpenProperty, value);
         }
 
-        /// <summary>The value passed to Close().</summary>
-        public object ChildWindowResult { get; private set; }
-
-        /// <summary>Closes the child window unless a Closing handler cancels; returns whether it closed.</summary>
-        public bool Close(object childWindowResult = null)
+        /// <summary>Closes the child window unless a Closing handler cancels.</summary>
+        public void Close()
         {
             var args = new CancelEventArgs();
             Closing?.Invoke(this, args);
-            if (args.Cancel)
+            if (!args.Cancel)
             {
-                return false;
+                IsOpen = false;
             }
-            ChildWindowResult = childWindowResult;
-            IsOpen = false;
-            return true;
         }
 
         private static void OnIsOpenChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)

@@ -2,5 +2,4 @@
 using System.Windows.Markup;
 
 [assembly: XmlnsDefinition("http://metro.mahapps.com/winfx/xaml/controls", "MahApps.Metro.Controls")]
-[assembly: XmlnsDefinition("http://metro.mahapps.com/winfx/xaml/controls", "MahApps.Metro.Controls.Dialogs")]
 [assembly: XmlnsPrefix("http://metro.mahapps.com/winfx/xaml/controls", "controls")]

@@ -1,5 +1,5 @@
 // Stand-in for Telerik's FilterDescriptor and FilterOperator (Telerik UI for WPF is not served here):
-// compares one property of an item with a value, case-insensitively unless IsCaseSensitive is set.
+// whether one property of an item contains a value, ignoring case.
 using System;
 
 namespace Telerik.Windows.Data
@@ -11,20 +11,16 @@ namespace Telerik.Windows.Data
 
     public class FilterDescriptor
     {
+        /// <summary>Contains is the only operator there is.</summary>
         public FilterDescriptor(string member, FilterOperator filterOperator, object value)
         {
             Member = member;
-            Operator = filterOperator;
             Value = value;
         }
 
-        public string Member { get; set; }
+        public string Member { get; }
 
-        public FilterOperator Operator { get; set; }
-
-        public object Value { get; set; }
-
-        public bool IsCaseSensitive { get; set; }
+        public object Value { get; }
 
         /// <summary>True when the item's Member passes the operator; a descriptor without a value passes everything.</summary>
         public bool Matches(object item)
@@ -34,8 +30,7 @@ namespace Telerik.Windows.Data
                 return true;
             }
             object memberValue = item?.GetType().GetProperty(Member)?.GetValue(item);
-            var comparison = IsCaseSensitive ? StringComparison.CurrentCulture : StringComparison.CurrentCultureIgnoreCase;
-            return memberValue != null && memberValue.ToString().IndexOf(Value.ToString(), comparison) >= 0;
+            return memberValue != null && memberValue.ToString().IndexOf(Value.ToString(), StringComparison.CurrentCultureIgnoreCase) >= 0;
         }
     }
 }

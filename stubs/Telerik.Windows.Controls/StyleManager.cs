@@ -18,7 +18,5 @@ namespace Telerik.Windows.Controls
             DependencyProperty.RegisterAttached("Theme", typeof(Theme), typeof(StyleManager), new PropertyMetadata(null));
 
         public static void SetTheme(DependencyObject element, Theme theme) => element.SetValue(ThemeProperty, theme);
-
-        public static Theme GetTheme(DependencyObject element) => (Theme)element.GetValue(ThemeProperty);
     }
 }

@@ -8,13 +8,11 @@ namespace DrataFen.Drawings
     {
         public override ShapeType ShapeType { get; } = ShapeType.EffectBlur;
 
-        public int Size { get; set; } = 15;
-
         public override string OverlayText => "Blur";
 
         public override void ApplyEffect(Bitmap bmp)
         {
-            ImageHelpers.Blur(bmp, Size);
+            ImageHelpers.Blur(bmp, 15);
         }
     }
 }

@@ -24,6 +24,11 @@ namespace DrataFen.Drawings
         /// </summary>
         public bool IsBorderVisible => BorderSize > 0 && BorderColor.A > 0;
 
-        public abstract void OnDraw(Graphics g);
+        /// <summary>
+        /// Paints the shape unscaled. Freehand strokes are shown by their ink canvas, so the base draws nothing.
+        /// </summary>
+        public virtual void OnDraw(Graphics g)
+        {
+        }
     }
 }

@@ -8,13 +8,11 @@ namespace DrataFen.Drawings
     {
         public override ShapeType ShapeType { get; } = ShapeType.EffectPixelate;
 
-        public int Size { get; set; } = 10;
-
         public override string OverlayText => "Pixelate";
 
         public override void ApplyEffect(Bitmap bmp)
         {
-            ImageHelpers.Pixelate(bmp, Size);
+            ImageHelpers.Pixelate(bmp, 10);
         }
     }
 }

@@ -1,23 +1,15 @@
 using DrataFen.Enums;
 using DrataFen.Extensions;
 using System.Drawing;
-using System.Drawing.Drawing2D;
 
 namespace DrataFen.Drawings
 {
     /// <summary>
-    /// Box annotation. OnDraw paints it unscaled, DrawThingy at the display scaling factor.
+    /// Box annotation, painted by DrawThingy at the display scaling factor.
     /// </summary>
     public class RectangleDrawingShape : DrawingShape
     {
         public override ShapeType ShapeType { get; } = ShapeType.DrawingRectangle;
-
-        public int CornerRadius { get; set; }
-
-        public override void OnDraw(Graphics g)
-        {
-            DrawRectangle(g);
-        }
 
         /// <summary>
         /// The short form is the 4-argument one at the default alternative factor, outside the editor.
@@ -29,12 +21,12 @@ namespace DrataFen.Drawings
 
         public virtual void DrawThingy(Graphics g, float scalingFactor, float alternativeScalingFactor = 1f, bool fromEditorWindow = false)
         {
-            DrawRectangle(g, BorderColor, BorderSize, FillColor, Rectangle, CornerRadius, scalingFactor, true, true);
+            DrawRectangle(g, BorderColor, BorderSize, FillColor, Rectangle, 0, scalingFactor, true, true);
         }
 
         protected void DrawRectangle(Graphics g)
         {
-            DrawRectangle(g, BorderColor, BorderSize, FillColor, Rectangle, CornerRadius, 1f, true, true);
+            DrawRectangle(g, BorderColor, BorderSize, FillColor, Rectangle, 0, 1f, true, true);
         }
 
         /// <summary>
@@ -58,20 +50,7 @@ namespace DrataFen.Drawings
                     borderPen = new Pen(borderColor, borderSize);
                 }
 
-                if (cornerRadius > 0)
-                {
-                    g.SmoothingMode = SmoothingMode.HighQuality;
-
-                    if (borderSize % 2 == 0)
-                    {
-                        g.PixelOffsetMode = PixelOffsetMode.Half;
-                    }
-                }
-
                 g.DrawRoundedRectangle(fillBrush, borderPen, rect, cornerRadius, scalingFactor);
-
-                g.SmoothingMode = SmoothingMode.None;
-                g.PixelOffsetMode = PixelOffsetMode.Default;
             }
             finally
             {

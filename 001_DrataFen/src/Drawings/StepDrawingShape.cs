@@ -24,14 +24,6 @@ namespace DrataFen.Drawings
                 g.FillEllipse(fill, Rectangle);
             }
 
-            if (IsBorderVisible)
-            {
-                using (Pen border = new Pen(BorderColor, BorderSize))
-                {
-                    g.DrawEllipse(border, Rectangle);
-                }
-            }
-
             using (Font font = new Font(FontFamily.GenericSansSerif, Rectangle.Height / 2f, FontStyle.Bold, GraphicsUnit.Pixel))
             using (Brush text = new SolidBrush(TextColor))
             using (StringFormat format = new StringFormat { Alignment = StringAlignment.Center, LineAlignment = StringAlignment.Center })

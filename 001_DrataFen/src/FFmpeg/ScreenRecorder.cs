@@ -1,5 +1,6 @@
 using DrataFen.Capture;
 using DrataFen.Enums;
+using DrataFen.Native;
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
@@ -21,6 +22,7 @@ namespace DrataFen.FFmpeg
 
         private readonly object processLock = new object();
         private Process process;
+        private bool paused;
 
         public ScreencastOptions Options { get; private set; }
 
@@ -28,11 +30,6 @@ namespace DrataFen.FFmpeg
         /// Recorded part of the desktop in absolute screen pixels.
         /// </summary>
         public Rectangle CaptureRectangle { get; private set; }
-
-        /// <summary>
-        /// Set between PauseRecording and ResumeRecording.
-        /// </summary>
-        public bool IsPaused { get; private set; }
 
         /// <summary>
         /// ffmpeg is the only output there is, and it grabs the screen itself (gdigrab), so
@@ -68,24 +65,38 @@ namespace DrataFen.FFmpeg
         }
 
         /// <summary>
-        /// ffmpeg keeps recording through a pause. The window notes every kept stretch in
-        /// trimmingTimeStamps on the recording's running clock (the pause time included), and the
-        /// paused stretches are cut out of the file afterwards with RunCommand. Suspending ffmpeg
-        /// instead would stop the DirectShow sound and shift it against the picture.
+        /// Holds ffmpeg still (its process is suspended). The screen grabber stamps frames with
+        /// the clock, so the pause stays in the file as a still stretch; the window notes every
+        /// kept stretch in trimmingTimeStamps on that clock and cuts the rest out with RunCommand.
         /// </summary>
         public void PauseRecording()
         {
-            IsPaused = true;
+            lock (processLock)
+            {
+                if (process != null && !process.HasExited && !paused)
+                {
+                    NativeMethods.NtSuspendProcess(process.Handle);
+                    paused = true;
+                }
+            }
         }
 
         public void ResumeRecording()
         {
-            IsPaused = false;
+            lock (processLock)
+            {
+                if (process != null && paused)
+                {
+                    NativeMethods.NtResumeProcess(process.Handle);
+                    paused = false;
+                }
+            }
         }
 
         /// <summary>
         /// Asks ffmpeg to finish ('q' on its input) and waits until the video file is complete. A
-        /// second call, or a call before StartRecording, does nothing.
+        /// second call, or a call before StartRecording, does nothing. A paused ffmpeg is resumed
+        /// first, or it could not answer.
         /// </summary>
         public void StopRecording()
         {
@@ -95,6 +106,8 @@ namespace DrataFen.FFmpeg
                 {
                     return;
                 }
+
+                ResumeRecording();
 
                 try
                 {
@@ -108,7 +121,6 @@ namespace DrataFen.FFmpeg
                 }
 
                 process.WaitForExit();
-                IsPaused = false;
             }
         }
 

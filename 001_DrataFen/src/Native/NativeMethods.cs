@@ -24,6 +24,16 @@ namespace DrataFen.Native
         [return: MarshalAs(UnmanagedType.Bool)]
         public static extern bool IsIconic(IntPtr hWnd);
 
+        /// <summary>
+        /// Suspend and resume every thread of a process (ntdll; there is no documented call that
+        /// does it in one step).
+        /// </summary>
+        [DllImport("ntdll.dll")]
+        public static extern int NtSuspendProcess(IntPtr processHandle);
+
+        [DllImport("ntdll.dll")]
+        public static extern int NtResumeProcess(IntPtr processHandle);
+
         [DllImport("dwmapi.dll")]
         public static extern int DwmGetWindowAttribute(IntPtr hwnd, int dwAttribute, out int pvAttribute, int cbAttribute);
 

@@ -34,8 +34,10 @@ namespace DrataFen.Windows
             string notice;
             try
             {
-                var capture = await Task.Run(() => window.GetCapture(window.filename + (isGif ? ".gif" : ".mp4")));
-                if (capture == null)
+                // Asked as for Zalsavex, so that a GIF comes back as its own file (the other way
+                // loads it into the window and reports the deleted intermediate MP4).
+                var capture = await Task.Run(() => window.GetCapture(window.filename + (isGif ? ".gif" : ".mp4"), true));
+                if (capture == null || !File.Exists(capture.Item2))
                 {
                     notice = "The recording could not be made, nothing was sent to Teams.";
                 }
@@ -46,17 +48,17 @@ namespace DrataFen.Windows
                     int height, width;
                     if (isGif)
                     {
-                        // A GIF comes back as the loaded image; it is small enough for a simple upload.
-                        using (var gifStream = new MemoryStream())
+                        // A GIF is small enough for a simple upload; its first frame is the still.
+                        using (var gifStream = File.OpenRead(capture.Item2))
                         {
-                            capture.Item1.Save(gifStream, ImageFormat.Gif);
-                            gifStream.Position = 0;
                             uploaded = await App.TeamsClient.AddFile(window.selectedChannel, gifStream, TeamFileType.Gif, window.filename, FolderName);
                         }
-                        still = ToPng(capture.Item1);
-                        height = capture.Item1.Height;
-                        width = capture.Item1.Width;
-                        capture.Item1.Dispose();
+                        using (var gif = System.Drawing.Image.FromFile(capture.Item2))
+                        {
+                            still = ToPng(gif);
+                            height = gif.Height;
+                            width = gif.Width;
+                        }
                     }
                     else
                     {

@@ -96,7 +96,8 @@ namespace DrataFen.Tests
             {
                 Assert.Equal(0, Count(bmp, Color.Yellow));
                 Assert.Equal(0, Count(bmp, Color.Red));
-                Assert.True(Changed(bmp, new Rectangle(0, 0, 300, 80)) > 0);
+                // Centred in the rectangle scaled to 300 × 80, the text reaches below the unscaled 40.
+                Assert.True(Changed(bmp, new Rectangle(0, 40, 300, 40)) > 0);
                 Assert.Equal(0, ChangedOutside(bmp, new Rectangle(0, 0, 300, 80)));
             }
         }
@@ -246,11 +247,13 @@ namespace DrataFen.Tests
             // Never touch a real user's settings (Windows ignores XDG_DATA_HOME).
             Assert.StartsWith(folder, runner.ExtConfigPoint);
 
-            // Rectangle (0, 0, 150, 40) at factor 2 fills (0, 0, 300, 80); the red border is 5 wide.
+            // Rectangle (0, 0, 150, 40) at factor 2 fills (0, 0, 300, 80). The red border is 5 wide,
+            // 3 of it inside the bitmap at the top and left: about 8 × (300 + 80) pixels, where a
+            // border 3 wide would give 5 ×.
             int[] result = runner.Draw();
 
             Assert.True(result[0] > 250 * 60);
-            Assert.True(result[1] >= 4 * (300 + 80));
+            Assert.True(result[1] > 7 * (300 + 80));
             Assert.Equal(0, result[2]);
         }
     }

@@ -185,6 +185,11 @@ namespace DrataFen.Windows.Controls
                 area.Union(arrowEnd.Value);
                 area.Inflate(15 * s, 15 * s);
             }
+            else if (Shape is RectangleDrawingShape)
+            {
+                // The border pen is centred on the edge: the margin keeps its outer half in the bitmap.
+                area.Inflate(5, 5);
+            }
 
             int pw = Math.Max(1, (int)Math.Ceiling(area.Width * s)), ph = Math.Max(1, (int)Math.Ceiling(area.Height * s));
 
@@ -224,6 +229,9 @@ namespace DrataFen.Windows.Controls
                         }
                         else if (Shape is RectangleDrawingShape rectangle)
                         {
+                            // Drawn at the origin, since DrawText adds the unscaled X and Y to its text.
+                            g.TranslateTransform((float)(Shape.Rectangle.X * s), (float)(Shape.Rectangle.Y * s));
+                            Shape.Rectangle = new SD.Rectangle(0, 0, (int)width, (int)height);
                             rectangle.DrawThingy(g, (float)s);
                         }
                         else

@@ -122,6 +122,8 @@ namespace DrataFen.Windows.Pages
         private void btnTeamsSignOut_Click(object sender, RoutedEventArgs e)
         {
             App.TeamsClientApplication.SignOut();
+            // SignOut clears Authenticated only after its awaits, so the status is set here.
+            App.TeamsClientApplication.Authenticated = false;
             App.TeamsUser = null;
             App.MainScreen.SetTeamsStatus();
         }
@@ -138,6 +140,8 @@ namespace DrataFen.Windows.Pages
         /// </summary>
         public void SetZalsavexStatus()
         {
+            // The record windows read the flag; they drop App.HttpHelper when the connection is lost.
+            App.ConnectedToZalsavex = App.HttpHelper != null;
             zalsavexLogin.ShowState();
         }
 

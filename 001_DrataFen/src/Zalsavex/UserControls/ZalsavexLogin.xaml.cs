@@ -20,23 +20,21 @@ namespace DrataFen.Zalsavex.UserControls
         /// </summary>
         public const string CredentialTarget = "DrataFentureToolZalsavexMeldingenSysteem";
 
-        private bool triedStoredCredentials;
-
         public ZalsavexLogin()
         {
             InitializeComponent();
+            LogInWithStoredCredentials();
         }
 
-        private async void UserControl_Loaded(object sender, RoutedEventArgs e)
+        /// <summary>
+        /// Runs at start-up, also when the program starts minimized and the page is not shown.
+        /// </summary>
+        private async void LogInWithStoredCredentials()
         {
-            if (App.HttpHelper == null && !triedStoredCredentials)
+            var stored = CredentialUtil.ReadCredentials(CredentialTarget);
+            if (stored != null)
             {
-                triedStoredCredentials = true;
-                var stored = CredentialUtil.ReadCredentials(CredentialTarget);
-                if (stored != null)
-                {
-                    await Connect(stored.UserName, stored.Password);
-                }
+                await Connect(stored.UserName, stored.Password);
             }
             ShowState();
         }
@@ -85,7 +83,6 @@ namespace DrataFen.Zalsavex.UserControls
             }
             CredentialUtil.StoreCredentials(CredentialTarget, userName, password);
             App.HttpHelper = httpHelper;
-            App.ConnectedToZalsavex = true;
             App.MainPage.SetZalsavexStatus();
             return true;
         }
@@ -93,7 +90,6 @@ namespace DrataFen.Zalsavex.UserControls
         private void btnLogout_Click(object sender, RoutedEventArgs e)
         {
             App.HttpHelper = null;
-            App.ConnectedToZalsavex = false;
             CredentialUtil.RemoveCredentials(CredentialTarget);
             ZalsavexGlobals.CurrentUser = null;
             ZalsavexGlobals.CurrentUserId = null;

@@ -1,5 +1,5 @@
 // Stand-in for MahApps.Metro's progress dialog (MahApps.Metro is not served here): ShowProgressAsync opens a small
-// owned dialog with a title, a message and a progress bar; its controller updates and closes it from any thread.
+// owned dialog with a title, a message and a progress bar; its controller updates it from any thread.
 using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Controls;
@@ -56,7 +56,5 @@ namespace MahApps.Metro.Controls.Dialogs
         });
 
         public void SetMessage(string message) => dialog.Dispatcher.Invoke(() => text.Text = message);
-
-        public Task CloseAsync() => dialog.Dispatcher.InvokeAsync(() => dialog.Close()).Task;
     }
 }

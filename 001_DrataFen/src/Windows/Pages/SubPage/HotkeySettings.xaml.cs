@@ -10,8 +10,10 @@ namespace DrataFen.Windows.Pages.SubPage
     {
         public HotkeySettings()
         {
-            DataContext = new CaptureButtonsViewModel(HotkeyConfig.Hotkeys);
             InitializeComponent();
+            // Built when shown, after HotkeyConfig.Start has registered the hotkeys, so each editor
+            // shows whether its key was taken.
+            Loaded += (s, e) => DataContext = new CaptureButtonsViewModel(HotkeyConfig.Hotkeys);
         }
     }
 }
