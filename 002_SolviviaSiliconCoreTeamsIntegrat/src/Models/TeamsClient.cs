@@ -368,9 +368,10 @@ namespace Solvivia.SiliconCore.TeamsIntegration.Models
                         // is 327,680 bytes.
                         int maxSliceSize = 320 * 1024;
                         var fileUploadTask = new LargeFileUploadTask<DriveItem>(uploadSession, stream, maxSliceSize);
+                        var totalLength = stream.Length;
                         var progress = new Progress<long>(p =>
                         {
-                            Console.WriteLine(String.Format("Uploaded {0} bytes of {1} bytes", p, stream.Length));
+                            Console.WriteLine(String.Format("Uploaded {0} bytes of {1} bytes", p, totalLength));
                         });
 
                         try
