@@ -8,18 +8,14 @@ namespace Microsoft.Graph
 
     public class CollectionPage<T> : List<T>, ICollectionPage<T>
     {
-        public CollectionPage() { }
-        public CollectionPage(IEnumerable<T> items) : base(items) { }
     }
 
     public interface IUserJoinedTeamsCollectionPage : ICollectionPage<Team> { }
     public class UserJoinedTeamsCollectionPage : CollectionPage<Team>, IUserJoinedTeamsCollectionPage { }
 
-    public interface ITeamChannelsCollectionPage : ICollectionPage<Channel> { }
-    public class TeamChannelsCollectionPage : CollectionPage<Channel>, ITeamChannelsCollectionPage { }
+    public class TeamChannelsCollectionPage : CollectionPage<Channel> { }
 
-    public interface IGraphServiceOrganizationCollectionPage : ICollectionPage<Organization> { }
-    public class GraphServiceOrganizationCollectionPage : CollectionPage<Organization>, IGraphServiceOrganizationCollectionPage { }
+    public class GraphServiceOrganizationCollectionPage : CollectionPage<Organization> { }
 
     public interface IDriveItemChildrenCollectionPage : ICollectionPage<DriveItem> { }
     public class DriveItemChildrenCollectionPage : CollectionPage<DriveItem>, IDriveItemChildrenCollectionPage { }

@@ -80,7 +80,7 @@ namespace Microsoft.Graph
         internal InMemoryTenant Host { get; set; }
     }
 
-    public enum BodyType { Text, Html }
+    public enum BodyType { Html }
 
     public class ItemBody
     {

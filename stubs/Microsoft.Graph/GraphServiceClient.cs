@@ -23,8 +23,8 @@ namespace Microsoft.Graph
             Tenant = InMemoryTenant.Current;
         }
 
-        public IAuthenticationProvider AuthenticationProvider { get; }
-        public string BaseUrl => "https://graph.microsoft.com/v1.0";
+        private IAuthenticationProvider AuthenticationProvider { get; }
+        private string BaseUrl => "https://graph.microsoft.com/v1.0";
         internal InMemoryTenant Tenant { get; }
 
         public UserRequestBuilder Me => new UserRequestBuilder(this);

@@ -21,7 +21,7 @@ namespace Microsoft.Graph
             Domain = domain;
         }
 
-        public string Domain { get; }
+        private string Domain { get; }
         public string TenantId { get; } = Guid.NewGuid().ToString();
         public User Me { get; set; }
         public List<Organization> Organizations { get; } = new List<Organization>();
@@ -186,7 +186,6 @@ namespace Microsoft.Graph
             var node = Store(new Node
             {
                 DriveId = parent.DriveId,
-                Parent = parent,
                 Content = content,
                 Item = new DriveItem
                 {
@@ -224,7 +223,6 @@ namespace Microsoft.Graph
         {
             public string DriveId;
             public DriveItem Item;
-            public Node Parent;
             public byte[] Content;
             public List<Node> Children = new List<Node>();
         }

@@ -106,9 +106,9 @@ namespace Microsoft.Graph
             this.channel = channel;
         }
 
+        // The project only posts messages, so the request has no GET.
         public GraphCollectionRequest<ChatMessage, CollectionPage<ChatMessage>> Request() =>
-            new GraphCollectionRequest<ChatMessage, CollectionPage<ChatMessage>>(client, url,
-                () => client.Tenant.GetMessages(teamId, channel().Id),
+            new GraphCollectionRequest<ChatMessage, CollectionPage<ChatMessage>>(client, url, null,
                 message => client.Tenant.AddMessage(teamId, channel().Id, message));
     }
 

@@ -15,13 +15,8 @@ namespace Microsoft.Graph
     public class ServiceException : Exception
     {
         public ServiceException(Error error, HttpStatusCode statusCode, Exception innerException = null)
-            : base(error?.ToString(), innerException)
+            : base($"Status Code: {statusCode}\r\n{error}", innerException)
         {
-            Error = error;
-            StatusCode = statusCode;
         }
-
-        public Error Error { get; }
-        public HttpStatusCode StatusCode { get; }
     }
 }

@@ -23,17 +23,17 @@ namespace MsalTokenCache
             Scopes = scopes;
         }
 
-        public string ClientId { get; }
-        public string UserName { get; }
-        public string DisplayName { get; }
-        public string[] Scopes { get; }
-        public string ObjectId { get; } = Guid.NewGuid().ToString();
-        public string TenantId { get; } = Guid.NewGuid().ToString();
-        public string Environment { get; } = "login.microsoftonline.com";
-        public TimeSpan ValidFor { get; set; } = TimeSpan.FromHours(1);
+        private string ClientId { get; }
+        private string UserName { get; }
+        private string DisplayName { get; }
+        private string[] Scopes { get; }
+        private string ObjectId { get; } = Guid.NewGuid().ToString();
+        private string TenantId { get; } = Guid.NewGuid().ToString();
+        private string Environment { get; } = "login.microsoftonline.com";
+        private TimeSpan ValidFor { get; } = TimeSpan.FromHours(1);
 
         /// <summary>The cache as MSAL serializes it (SerializeMsalV3): UTF-8 JSON.</summary>
-        public byte[] Serialize()
+        private byte[] Serialize()
         {
             var home = $"{ObjectId}.{TenantId}";
             var now = DateTimeOffset.UtcNow.ToUnixTimeSeconds();

@@ -32,7 +32,6 @@ namespace Telerik.Windows.Controls
         /// <summary>Opens the callout in a popup placed at the target as the settings say.</summary>
         public static void Show(RadCallout callout, FrameworkElement placementTarget, CalloutPopupSettings settings)
         {
-            settings = settings ?? new CalloutPopupSettings();
             var popup = new Popup
             {
                 Child = callout,
@@ -88,7 +87,7 @@ namespace Telerik.Windows.Controls
 
         private static void Animate(FrameworkElement element, CalloutAnimation type, double seconds, bool show, Action completed)
         {
-            if (element == null || type == CalloutAnimation.None || seconds <= 0)
+            if (element == null || seconds <= 0)
             {
                 completed?.Invoke();
                 return;

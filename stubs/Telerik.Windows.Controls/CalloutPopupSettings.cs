@@ -6,7 +6,6 @@ namespace Telerik.Windows.Controls
 {
     public enum CalloutAnimation
     {
-        None,
         Reveal,
         ScaleFromCenter,
         FadeMoveAndScale

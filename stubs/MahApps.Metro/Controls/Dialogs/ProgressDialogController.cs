@@ -45,7 +45,6 @@ namespace MahApps.Metro.Controls.Dialogs
         /// <summary>The value at which the progress bar is full.</summary>
         public double Maximum
         {
-            get => dialog.Dispatcher.Invoke(() => bar.Maximum);
             set => dialog.Dispatcher.Invoke(() => bar.Maximum = value);
         }
 
