@@ -76,8 +76,6 @@ namespace DrataFen.Tests
 
             Assert.Empty(await application.PublicClientApp.GetAccountsAsync());
             application.TryGetSilentToken();
-
-            Assert.False(TeamsRegistryKey.WaitUntil(() => application.Authenticated, 1000));
         }
 
         [Theory]

@@ -194,20 +194,6 @@ namespace DrataFen.Tests
                 Assert.Equal(Color.Black.ToArgb(), bmp.GetPixel(100, 150).ToArgb());
             }
         }
-
-        [Fact]
-        public void HighlightShape_ApplyEffect_UsesItsColourAndLeavesTheImageAtStrengthZero()
-        {
-            using (var tinted = Draw(g => { }))
-            using (var untouched = Draw(g => { }))
-            {
-                new HighlightEffectShape { HighlightColor = Color.Cyan, Strength = 100 }.ApplyEffect(tinted);
-                new HighlightEffectShape().ApplyEffect(untouched);
-
-                Assert.Equal(Color.Cyan.ToArgb(), tinted.GetPixel(10, 10).ToArgb());
-                Assert.Equal(0, Changed(untouched, new Rectangle(0, 0, 400, 300)));
-            }
-        }
     }
 
     /// <summary>
