@@ -67,13 +67,16 @@ namespace DrataFen
         public static bool captureRecordOpen { get; set; }
 
         /// <summary>
-        /// Kept alive so its device notifications keep reaching AudioDevices.
+        /// Kept alive so its device notifications keep reaching AudioDevices; it also names the
+        /// microphone to use when none is chosen.
         /// </summary>
-        private static NativeAudio nativeAudio;
+        internal static NativeAudio nativeAudio;
 
         private async void Application_Startup(object sender, StartupEventArgs e)
         {
             AppConfig.CheckIfValidConfig();
+            // The update check compares the server's version with this one.
+            AppConfig.last_version = Version.Parse(VersionString);
 
             MainScreen = new MainWindow();
             if (!MainScreen.IsFirstInstance)
@@ -145,14 +148,19 @@ namespace DrataFen
                     }
                     break;
                 case HotkeyType.StopRecordingHotKeyType:
-                    if (ActiveRecordWindow?.State == RegionRecordState.Recording || ActiveRecordWindow?.State == RegionRecordState.Paused)
+                    // Like the stop button, which cannot be clicked during the start countdown
+                    // (the recorder does not exist yet).
+                    if ((ActiveRecordWindow?.State == RegionRecordState.Recording || ActiveRecordWindow?.State == RegionRecordState.Paused)
+                        && ActiveRecordWindow.btnStop.IsHitTestVisible)
                     {
                         ActiveRecordWindow.StopRecording();
                     }
                     break;
                 case HotkeyType.PauseRecordingHotKeyType:
-                    // Like the pause button, only while recording and when pausing is allowed.
-                    if (ActiveRecordWindow?.State == RegionRecordState.Recording && AppConfig.allow_stop_start_recording)
+                    // Like the pause button, only while recording (not during the start countdown)
+                    // and when pausing is allowed.
+                    if (ActiveRecordWindow?.State == RegionRecordState.Recording && AppConfig.allow_stop_start_recording
+                        && ActiveRecordWindow.btnPause.IsHitTestVisible)
                     {
                         ActiveRecordWindow.PauseRecording();
                     }
