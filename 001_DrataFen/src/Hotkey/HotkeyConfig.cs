@@ -10,7 +10,8 @@ using System.Windows.Interop;
 namespace DrataFen.Hotkey
 {
     /// <summary>
-    /// The global hotkeys: one conf per HotkeyType, kept in Hotkeys.txt beside the per-user
+    /// The global hotkeys: one conf per HotkeyType that App acts on (the screenshot types have no
+    /// job here, so they are neither registered nor shown), kept in Hotkeys.txt beside the per-user
     /// Ext.config and registered with Windows on the window given to Start. A press raises
     /// HotkeyPressed unless the hotkeys are suspended.
     /// </summary>
@@ -27,14 +28,9 @@ namespace DrataFen.Hotkey
 
         private static readonly Dictionary<HotkeyType, (uint Mods, uint Vkc)> Defaults = new Dictionary<HotkeyType, (uint, uint)>
         {
-            { HotkeyType.Fullscreen, (Control | Shift, (uint)VirtualKeyCode.KEY_F) },
             { HotkeyType.FullscreenRecording, (Control | Alt, (uint)VirtualKeyCode.KEY_F) },
             { HotkeyType.RegionRecording, (Control | Alt, (uint)VirtualKeyCode.KEY_R) },
             { HotkeyType.ActiveScreenRecording, (Control | Alt, (uint)VirtualKeyCode.KEY_S) },
-            { HotkeyType.Region, (Control | Shift, (uint)VirtualKeyCode.KEY_R) },
-            { HotkeyType.SelectWindow, (Control | Shift, (uint)VirtualKeyCode.KEY_W) },
-            { HotkeyType.ActiveWindow, (Control | Shift, (uint)VirtualKeyCode.KEY_A) },
-            { HotkeyType.ActiveScreen, (Control | Shift, (uint)VirtualKeyCode.KEY_S) },
             { HotkeyType.Recording, (Control | Alt, (uint)VirtualKeyCode.KEY_V) },
             { HotkeyType.Show, (Control | Shift, (uint)VirtualKeyCode.KEY_D) },
             { HotkeyType.RecordingHotKeyType, (Control | Shift, (uint)VirtualKeyCode.F9) },
