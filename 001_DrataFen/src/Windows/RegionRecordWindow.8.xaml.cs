@@ -204,7 +204,7 @@ namespace DrataFen.Windows
             checkRecordInputAudio.Unchecked += btnWithInputAudio_Click;
             checkShowClicks.IsChecked = enableBubbleOnClick;
             audioInputs.ItemsSource = App.AudioDevices;
-            audioInputs.SelectedItem = AppConfig.audio_input_device;
+            audioInputs.SelectedItem = App.nativeAudio.GetDefaultInputDevice();
             slOutputVolume.Value = AppConfig.output_audio_volume;
             lblOutputVolume.Content = AppConfig.output_audio_volume.ToString("0", System.Globalization.CultureInfo.InvariantCulture);
             slInputVolume.Value = AppConfig.input_audio_volume;
@@ -253,7 +253,7 @@ namespace DrataFen.Windows
             {
                 audioInputs.ItemsSource = App.AudioDevices;
                 audioInputs.Items.Refresh();
-                audioInputs.SelectedItem = AppConfig.audio_input_device;
+                audioInputs.SelectedItem = App.nativeAudio.GetDefaultInputDevice();
             }));
         }
 

@@ -197,7 +197,7 @@ namespace DrataFen.Windows
                 RecordingQualityOption = isRecording ? RecordingQualityOption.Normal : recordingQualityOption,
                 RecordAudio = recordAudio,
                 RecordInput = recordInputAudio,
-                RecordInputDevice = AppConfig.audio_input_device,
+                RecordInputDevice = App.nativeAudio.GetDefaultInputDevice(),
                 RecordAudioVolume = vol,
                 InputAudioVolume = input_vol,
                 ScaleRecording = scaleRecording,
@@ -640,6 +640,7 @@ namespace DrataFen.Windows
             sr?.StopRecording();
             sr?.Dispose();
             sr = null;
+            lastCapture = null;
             sep.Visibility = Visibility.Visible;
             btnShowHideToolsHotKey.Visibility = Visibility.Visible;
             btnReset.RaiseEvent(new RoutedEventArgs(ButtonBase.ClickEvent));
