@@ -87,7 +87,8 @@ namespace DrataFen.Capture
         }
 
         /// <summary>
-        /// Text in the default font, size and colours of the settings, on a framed background.
+        /// Text in the default font, size and colours of the settings, with the frame and the
+        /// background the settings ask for.
         /// </summary>
         private static TextDrawingOptions TextOptions(FontFamily font)
         {
@@ -95,8 +96,8 @@ namespace DrataFen.Capture
             {
                 Size = AppConfig.default_text_size,
                 Color = ToDrawing((Color)ColorConverter.ConvertFromString(AppConfig.default_text_color)),
-                ShowBorder = true,
-                ShowBackground = true,
+                ShowBorder = AppConfig.default_text_border,
+                ShowBackground = AppConfig.default_text_background,
                 BorderColor = ToDrawing((Color)ColorConverter.ConvertFromString(AppConfig.default_line_color)),
                 BackgroundColor = ToDrawing((Color)ColorConverter.ConvertFromString(AppConfig.default_textbackground_color))
             };
