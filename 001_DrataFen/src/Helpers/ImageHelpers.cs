@@ -50,20 +50,33 @@ namespace DrataFen.Helpers
                 {
                     for (int bx = 0; bx < width; bx += size)
                     {
-                        int yEnd = Math.Min(by + size, height), xEnd = Math.Min(bx + size, width);
+                        int yEnd = Math.Min(by + size, height);
+                        int xEnd = Math.Min(bx + size, width);
                         int[] sum = new int[4];
 
                         for (int y = by; y < yEnd; y++)
+                        {
                             for (int x = bx; x < xEnd; x++)
+                            {
                                 for (int c = 0; c < 4; c++)
+                                {
                                     sum[c] += pixels[(y * width + x) * 4 + c];
+                                }
+                            }
+                        }
 
                         int count = (yEnd - by) * (xEnd - bx);
 
                         for (int y = by; y < yEnd; y++)
+                        {
                             for (int x = bx; x < xEnd; x++)
+                            {
                                 for (int c = 0; c < 4; c++)
+                                {
                                     pixels[(y * width + x) * 4 + c] = (byte)(sum[c] / count);
+                                }
+                            }
+                        }
                     }
                 }
             });
@@ -88,7 +101,8 @@ namespace DrataFen.Helpers
         private static void BlurPass(byte[] pixels, int width, int height, int radius, bool horizontal)
         {
             byte[] source = (byte[])pixels.Clone();
-            int lines = horizontal ? height : width, length = horizontal ? width : height;
+            int lines = horizontal ? height : width;
+            int length = horizontal ? width : height;
             int step = (horizontal ? 1 : width) * 4;
 
             for (int line = 0; line < lines; line++)
@@ -97,12 +111,22 @@ namespace DrataFen.Helpers
 
                 for (int c = 0; c < 4; c++)
                 {
-                    int sum = 0, from = 0, to = -1;
+                    int sum = 0;
+                    int from = 0;
+                    int to = -1;
 
                     for (int pos = 0; pos < length; pos++)
                     {
-                        while (to < Math.Min(length - 1, pos + radius)) sum += source[start + ++to * step + c];
-                        while (from < pos - radius) sum -= source[start + from++ * step + c];
+                        while (to < Math.Min(length - 1, pos + radius))
+                        {
+                            to++;
+                            sum += source[start + to * step + c];
+                        }
+                        while (from < pos - radius)
+                        {
+                            sum -= source[start + from * step + c];
+                            from++;
+                        }
 
                         pixels[start + pos * step + c] = (byte)(sum / (to - from + 1));
                     }
@@ -128,12 +152,16 @@ namespace DrataFen.Helpers
                 byte[] pixels = new byte[bmp.Width * bmp.Height * 4];
 
                 for (int y = 0; y < bmp.Height; y++)
+                {
                     Marshal.Copy(data.Scan0 + y * data.Stride, pixels, y * bmp.Width * 4, bmp.Width * 4);
+                }
 
                 action(pixels, bmp.Width, bmp.Height);
 
                 for (int y = 0; y < bmp.Height; y++)
+                {
                     Marshal.Copy(pixels, y * bmp.Width * 4, data.Scan0 + y * data.Stride, bmp.Width * 4);
+                }
             }
             finally
             {

@@ -77,13 +77,22 @@ namespace DrataFen.Windows.Controls
             root.Children.Add(image);
             root.Children.Add(hitArea);
             hitArea.MouseLeftButtonDown += Body_MouseLeftButtonDown;
-            hitArea.MouseRightButtonUp += (s, e) => { colorsTabs.Visibility = Visibility.Visible; rectangleLineColor2.IsOpen = true; e.Handled = true; };
+            hitArea.MouseRightButtonUp += (s, e) =>
+            {
+                colorsTabs.Visibility = Visibility.Visible;
+                rectangleLineColor2.IsOpen = true;
+                e.Handled = true;
+            };
 
             if (shape is TextDrawingShape text)
             {
                 // Typing goes to this box while the rendered text shows through it.
                 textBox = new TextBox { Text = text.Text, Background = Brushes.Transparent, Foreground = Brushes.Transparent, CaretBrush = Brushes.Black, BorderThickness = new Thickness(0), AcceptsReturn = true, IsHitTestVisible = false };
-                textBox.TextChanged += (s, e) => { text.Text = textBox.Text; Update(false); };
+                textBox.TextChanged += (s, e) =>
+                {
+                    text.Text = textBox.Text;
+                    Update(false);
+                };
                 root.Children.Add(textBox);
             }
 
@@ -92,7 +101,12 @@ namespace DrataFen.Windows.Controls
             disposeButton.Click += (s, e) => Deleted?.Invoke(this, EventArgs.Empty);
             root.Children.Add(disposeButton);
 
-            resizeHandle.MouseLeftButtonDown += (s, e) => { e.Handled = true; InvokeClick(); DragStart(s, e, DragMode.ResizeBR, false); };
+            resizeHandle.MouseLeftButtonDown += (s, e) =>
+            {
+                e.Handled = true;
+                InvokeClick();
+                DragStart(s, e, DragMode.ResizeBR, false);
+            };
             resizeHandle.Visibility = resizable && !hideTools ? Visibility.Visible : Visibility.Collapsed;
             root.Children.Add(resizeHandle);
 
@@ -102,8 +116,25 @@ namespace DrataFen.Windows.Controls
             rectangleLineColor2.Closed += (s, e) => colorsTabs.Visibility = Visibility.Collapsed;
             root.Children.Add(rectangleLineColor2);
 
-            MouseMove += (s, e) => { if (dragMode != null || drawingLine) { MouseMV(s, e, false); e.Handled = true; } };
-            MouseLeftButtonUp += (s, e) => { if (drawingLine) DrawLineStop(s, e); else DragStop(s, e); };
+            MouseMove += (s, e) =>
+            {
+                if (dragMode != null || drawingLine)
+                {
+                    MouseMV(s, e, false);
+                    e.Handled = true;
+                }
+            };
+            MouseLeftButtonUp += (s, e) =>
+            {
+                if (drawingLine)
+                {
+                    DrawLineStop(s, e);
+                }
+                else
+                {
+                    DragStop(s, e);
+                }
+            };
 
             Update(false);
         }
@@ -191,7 +222,8 @@ namespace DrataFen.Windows.Controls
                 area.Inflate(5, 5);
             }
 
-            int pw = Math.Max(1, (int)Math.Ceiling(area.Width * s)), ph = Math.Max(1, (int)Math.Ceiling(area.Height * s));
+            int pw = Math.Max(1, (int)Math.Ceiling(area.Width * s));
+            int ph = Math.Max(1, (int)Math.Ceiling(area.Height * s));
 
             using (var bmp = new SD.Bitmap(pw, ph, SD.Imaging.PixelFormat.Format32bppArgb))
             {
@@ -260,10 +292,26 @@ namespace DrataFen.Windows.Controls
         {
             Point start;
 
-            if (end.X < left) { direction = ArrowPointDirection.Left; start = new Point(left, top + height / 2); }
-            else if (end.X > left + width) { direction = ArrowPointDirection.Right; start = new Point(left + width, top + height / 2); }
-            else if (end.Y < top) { direction = ArrowPointDirection.Top; start = new Point(left + width / 2, top); }
-            else { direction = ArrowPointDirection.Bottom; start = new Point(left + width / 2, top + height); }
+            if (end.X < left)
+            {
+                direction = ArrowPointDirection.Left;
+                start = new Point(left, top + height / 2);
+            }
+            else if (end.X > left + width)
+            {
+                direction = ArrowPointDirection.Right;
+                start = new Point(left + width, top + height / 2);
+            }
+            else if (end.Y < top)
+            {
+                direction = ArrowPointDirection.Top;
+                start = new Point(left + width / 2, top);
+            }
+            else
+            {
+                direction = ArrowPointDirection.Bottom;
+                start = new Point(left + width / 2, top + height);
+            }
 
             line = line ?? new ArrowLine();
             line.X1 = start.X - origin.X;
@@ -278,14 +326,27 @@ namespace DrataFen.Windows.Controls
         /// </summary>
         private (int, int) FrameOffset(float s)
         {
-            int dx = 6 + (int)(4f * s), dy = 6 - (int)(4f * s);
+            int dx = 6 + (int)(4f * s);
+            int dy = 6 - (int)(4f * s);
 
             switch (direction)
             {
-                case ArrowPointDirection.Left: dx -= (int)(4f * s); dy -= (int)(10f * s); break;
-                case ArrowPointDirection.Top: dx -= (int)(20f * s); dy += (int)(3f * s); break;
-                case ArrowPointDirection.Bottom: dx -= (int)(19f * s); dy -= (int)(24f * s); break;
-                case ArrowPointDirection.Right: dx -= (int)(37f * s); dy -= (int)(10f * s); break;
+                case ArrowPointDirection.Left:
+                    dx -= (int)(4f * s);
+                    dy -= (int)(10f * s);
+                    break;
+                case ArrowPointDirection.Top:
+                    dx -= (int)(20f * s);
+                    dy += (int)(3f * s);
+                    break;
+                case ArrowPointDirection.Bottom:
+                    dx -= (int)(19f * s);
+                    dy -= (int)(24f * s);
+                    break;
+                case ArrowPointDirection.Right:
+                    dx -= (int)(37f * s);
+                    dy -= (int)(10f * s);
+                    break;
             }
 
             return (dx, dy);
@@ -312,12 +373,20 @@ namespace DrataFen.Windows.Controls
             foreach (var color in new[] { Colors.Red, Colors.Orange, Colors.Yellow, Colors.LimeGreen, Colors.DodgerBlue, Colors.Black, Colors.White })
             {
                 var swatch = new Button { Width = 20, Height = 20, Margin = new Thickness(2), Background = new SolidColorBrush(color) };
-                swatch.Click += (s, e) => { SetColor(SD.Color.FromArgb(color.A, color.R, color.G, color.B)); rectangleLineColor2.IsOpen = false; };
+                swatch.Click += (s, e) =>
+                {
+                    SetColor(SD.Color.FromArgb(color.A, color.R, color.G, color.B));
+                    rectangleLineColor2.IsOpen = false;
+                };
                 colorsTabs.Children.Add(swatch);
             }
 
             var below = new Button { Content = "T", Margin = new Thickness(2), Padding = new Thickness(4, 0, 4, 0) };
-            below.Click += (s, e) => { rectangleLineColor2.IsOpen = false; AddTextboxBelow?.Invoke(this, EventArgs.Empty); };
+            below.Click += (s, e) =>
+            {
+                rectangleLineColor2.IsOpen = false;
+                AddTextboxBelow?.Invoke(this, EventArgs.Empty);
+            };
             colorsTabs.Children.Add(below);
         }
 
