@@ -771,11 +771,12 @@ namespace DrataFen.Config
         }
 
         /// <summary>
-        /// Fixed and not configurable. It has no setter.
+        /// The web service's address, read from the application's own config file (App.config). It
+        /// has no setter.
         /// </summary>
         public static string zalsavex_base_url
         {
-            get => "https://support-webservice.example";
+            get => getValue("zalsavex_base_url");
         }
 
         public static string default_zalsavex_application
