@@ -1,11 +1,9 @@
 using DrataFen.Config;
 using DrataFen.Zalsavex.Classes;
-using DrataFen.Zalsavex.ViewModels;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using System;
 using System.Collections.Generic;
-using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Http;
@@ -111,44 +109,37 @@ namespace DrataFen.Helpers
         public Task<List<Call>> GetCalls() => GetAsync<Call>(CallsPath);
 
         /// <summary>
-        /// Creates a new report from the request, then attaches the captures and the extra files to
-        /// it. Returns the id of the new report.
+        /// Creates a new report from the request, then attaches the files (each file's name with its
+        /// bytes) to it. Returns the id of the new report.
         /// </summary>
-        public async Task<int> CreateCallAsync(CallAddViewModel call, IEnumerable<ImageWithFileName> captures, IEnumerable<FileInfo> additionalFiles)
+        public async Task<int> CreateCallAsync(CallAddViewModel call, IEnumerable<KeyValuePair<string, byte[]>> attachments)
         {
             var id = await PostAsync<int>(CallsPath, call).ConfigureAwait(false);
-            await AddAttachmentsAsync(id, captures, additionalFiles).ConfigureAwait(false);
+            await AddAttachmentsAsync(id, attachments).ConfigureAwait(false);
             return id;
         }
 
         /// <summary>
         /// Adds a log text (with the chosen status and application) to an existing report, then
-        /// attaches the captures and the extra files to it.
+        /// attaches the files (each file's name with its bytes) to it.
         /// </summary>
-        public async Task AddToCallAsync(int callId, int statusId, int applicationId, string log, IEnumerable<ImageWithFileName> captures, IEnumerable<FileInfo> additionalFiles)
+        public async Task AddToCallAsync(int callId, int statusId, int applicationId, string log, IEnumerable<KeyValuePair<string, byte[]>> attachments)
         {
             var body = new { StatusId = statusId, ZALSAVEXApplicationId = applicationId, Log = log ?? string.Empty };
             await PostAsync<object>(string.Format(CallLogsPath, callId), body).ConfigureAwait(false);
-            await AddAttachmentsAsync(callId, captures, additionalFiles).ConfigureAwait(false);
+            await AddAttachmentsAsync(callId, attachments).ConfigureAwait(false);
         }
 
         /// <summary>
-        /// Uploads the files in one multipart request. A recording kept in memory is sent from its
-        /// stream, every other capture and extra file from disk, each under its file name.
+        /// Uploads the files in one multipart request, each under its file name.
         /// </summary>
-        private async Task AddAttachmentsAsync(int callId, IEnumerable<ImageWithFileName> captures, IEnumerable<FileInfo> additionalFiles)
+        private async Task AddAttachmentsAsync(int callId, IEnumerable<KeyValuePair<string, byte[]>> attachments)
         {
             using (var content = new MultipartFormDataContent())
             {
-                foreach (var capture in captures)
+                foreach (var attachment in attachments)
                 {
-                    // ToArray still works on a MemoryStream that has been disposed.
-                    var bytes = capture.Mp4Stream?.ToArray() ?? File.ReadAllBytes(capture.ActualSavedPath);
-                    content.Add(new ByteArrayContent(bytes), "files", Path.GetFileName(capture.ActualSavedPath));
-                }
-                foreach (var file in additionalFiles)
-                {
-                    content.Add(new ByteArrayContent(File.ReadAllBytes(file.FullName)), "files", file.Name);
+                    content.Add(new ByteArrayContent(attachment.Value), "files", attachment.Key);
                 }
                 var response = await client.PostAsync(string.Format(CallAttachmentsPath, callId), content).ConfigureAwait(false);
                 response.EnsureSuccessStatusCode();

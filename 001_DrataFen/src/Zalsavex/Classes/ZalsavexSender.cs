@@ -1,6 +1,9 @@
 using DrataFen.Windows;
+using DrataFen.Zalsavex.ViewModels;
 using System;
+using System.Collections.Generic;
 using System.Diagnostics;
+using System.IO;
 using System.Net.Http;
 using System.Threading.Tasks;
 using System.Windows;
@@ -22,7 +25,7 @@ namespace DrataFen.Zalsavex.Classes
                 if (window.State == RegionRecordState.CreateNewZalsavexMelding)
                 {
                     var form = ZalsavexGlobals.CreateNewMeldingViewModel;
-                    id = await App.HttpHelper.CreateCallAsync(App.CallAddViewModel, form.ImagesWithFilenames, form.AdditionalFiles);
+                    id = await App.HttpHelper.CreateCallAsync(App.CallAddViewModel, Attachments(form.ImagesWithFilenames, form.AdditionalFiles));
                     // A sent report starts the next form afresh.
                     App.CallAddViewModel = null;
                     ZalsavexGlobals.CreateNewMeldingViewModel = null;
@@ -31,7 +34,7 @@ namespace DrataFen.Zalsavex.Classes
                 {
                     var form = ZalsavexGlobals.AddToExistingMeldingViewModel;
                     id = form.SelectedMelding.Id;
-                    await App.HttpHelper.AddToCallAsync(id, form.SelectedStatus.Id, form.SelectedApplication.Id, form.Log, form.ImagesWithFilenames, form.AdditionalFiles);
+                    await App.HttpHelper.AddToCallAsync(id, form.SelectedStatus.Id, form.SelectedApplication.Id, form.Log, Attachments(form.ImagesWithFilenames, form.AdditionalFiles));
                     ZalsavexGlobals.AddToExistingMeldingViewModel = null;
                 }
                 else
@@ -51,6 +54,26 @@ namespace DrataFen.Zalsavex.Classes
             {
                 Process.Start(link);
             }
+        }
+
+        /// <summary>
+        /// The files to upload, each file's name with its bytes: a recording kept in memory from its
+        /// stream, every other capture and extra file from disk.
+        /// </summary>
+        private static List<KeyValuePair<string, byte[]>> Attachments(IEnumerable<ImageWithFileName> captures, IEnumerable<FileInfo> additionalFiles)
+        {
+            var attachments = new List<KeyValuePair<string, byte[]>>();
+            foreach (var capture in captures)
+            {
+                // ToArray still works on a MemoryStream that has been disposed.
+                var bytes = capture.Mp4Stream?.ToArray() ?? File.ReadAllBytes(capture.ActualSavedPath);
+                attachments.Add(new KeyValuePair<string, byte[]>(Path.GetFileName(capture.ActualSavedPath), bytes));
+            }
+            foreach (var file in additionalFiles)
+            {
+                attachments.Add(new KeyValuePair<string, byte[]>(file.Name, File.ReadAllBytes(file.FullName)));
+            }
+            return attachments;
         }
     }
 }
