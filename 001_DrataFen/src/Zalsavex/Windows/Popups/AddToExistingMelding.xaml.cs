@@ -45,7 +45,7 @@ namespace DrataFen.Zalsavex.Windows.Popups
             {
                 viewModel = new AddToExistingMeldingViewModel(previous, bitmap, asGif, actualSavedPath);
             }
-            Start(previous is null);
+            Start(previous is null || previous.Statuses is null);
         }
 
         public AddToExistingMelding(MemoryStream mp4, string fileName, string actualSavedPath)
@@ -64,11 +64,12 @@ namespace DrataFen.Zalsavex.Windows.Popups
             {
                 viewModel = new AddToExistingMeldingViewModel(previous, mp4, fileName, actualSavedPath);
             }
-            Start(previous is null);
+            Start(previous is null || previous.Statuses is null);
         }
 
         /// <summary>
-        /// A new form loads the reports and lists; a continued one already shares them.
+        /// A new form loads the reports and lists; a continued one already shares them, unless its
+        /// first load failed and left them null, in which case it loads them again.
         /// </summary>
         private async void Start(bool newForm)
         {

@@ -46,7 +46,7 @@ namespace DrataFen.Zalsavex.Windows.Popups
             {
                 viewModel = new CreateNewMeldingViewModel(previous, bitmap, asGif, actualSavedPath);
             }
-            Start(previous is null);
+            Start(previous is null || previous.Sources is null);
         }
 
         public CreateNewMelding(MemoryStream mp4, string fileName, string actualSavedPath)
@@ -65,11 +65,12 @@ namespace DrataFen.Zalsavex.Windows.Popups
             {
                 viewModel = new CreateNewMeldingViewModel(previous, mp4, fileName, actualSavedPath);
             }
-            Start(previous is null);
+            Start(previous is null || previous.Sources is null);
         }
 
         /// <summary>
-        /// A new form loads the lists and the defaults; a continued one already shares them.
+        /// A new form loads the lists and the defaults; a continued one already shares them, unless
+        /// its first load failed and left them null, in which case it loads them again.
         /// </summary>
         private async void Start(bool newForm)
         {
