@@ -25,6 +25,7 @@ namespace ZalsavexService
 
         private readonly HttpListener listener = new HttpListener();
         private readonly string root;
+        private volatile bool disposed;
 
         /// <summary>Starts answering on the prefix.</summary>
         public InMemoryService(string prefix)
@@ -47,6 +48,8 @@ namespace ZalsavexService
 
         public void Dispose()
         {
+            // Under Mono a closed listener still reports IsListening.
+            disposed = true;
             listener.Close();
         }
 
@@ -60,7 +63,7 @@ namespace ZalsavexService
                 {
                     context = listener.GetContext();
                 }
-                catch (Exception) when (!listener.IsListening)
+                catch (Exception) when (disposed || !listener.IsListening)
                 {
                     return;
                 }
@@ -187,9 +190,10 @@ namespace ZalsavexService
                 body = stream.ToArray();
             }
             var files = new List<Attachment>();
-            // Each delimiter is followed by a line break and a part, the last one by "--".
+            // Each delimiter is followed by a line break and a part, the last one by "--". A body
+            // without files holds the closing delimiter right after the first one's line break.
             var position = IndexOf(body, delimiter, 0) + delimiter.Length;
-            while (body[position] != '-')
+            while (body[position] != '-' && IndexOf(body, delimiter, position) != position + 2)
             {
                 var contentStart = IndexOf(body, headersEnd, position) + headersEnd.Length;
                 var contentEnd = IndexOf(body, delimiter, contentStart);
