@@ -159,10 +159,10 @@ namespace DrataFen.Tests
             var user = await client.GetUser(true);
             var support = user.Organizations[0].Teams[0];
             var captures = support.Channels[1];
-            var uploaded = await client.AddFile(captures, new MemoryStream(new byte[] { 1, 2, 3 }), TeamFileType.Image, "capture", "Screenshots");
+            var uploaded = await client.AddFile(captures, new MemoryStream(new byte[] { 1, 2, 3 }), TeamFileType.Image, "the \"capture\"", "Screenshots");
             var png = new byte[] { 0x89, 0x50, 0x4E, 0x47 };
 
-            var webUrl = await client.PostChatMessageWithImageAttachment(support, captures, "See the \"capture\"\n", uploaded, png, 90, 160, "Open image");
+            var webUrl = await client.PostChatMessageWithImageAttachment(support, captures, "See the \"capture\"\n", uploaded, png, 90, 160, "Open \"image\"");
 
             var message = Assert.Single(tenant.GetMessages(support.Id, captures.Id));
             Assert.Equal(webUrl, message.WebUrl);
@@ -177,12 +177,13 @@ namespace DrataFen.Tests
                 card = XElement.Load(reader);
             }
             var body = card.Element("body").Elements().ToList();
-            Assert.Equal(new[] { "capture.png", "See the \"capture\"\n" }, body.Take(2).Select(e => (string)e.Element("text")));
+            Assert.Equal(new[] { "the \"capture\".png", "See the \"capture\"\n" }, body.Take(2).Select(e => (string)e.Element("text")));
             var image = body.Single(e => (string)e.Element("type") == "Image");
             Assert.Equal($"../hostedContents/{hosted.AdditionalData["@microsoft.graph.temporaryId"]}/$value", (string)image.Element("url"));
             Assert.Equal(uploaded.WebUrl, (string)image.Element("selectAction").Element("url"));
             var download = body.Single(e => (string)e.Element("type") == "ActionSet").Element("actions").Elements().Single();
-            Assert.Equal("Download image", (string)download.Element("title"));
+            Assert.Equal("Open \"image\"", (string)image.Element("selectAction").Element("title"));
+            Assert.Equal("Download \"image\"", (string)download.Element("title"));
             Assert.Equal("http://contoso.sharepoint.com/sites/Support/_layouts/download.aspx?SourceUrl=" + uploaded.WebUrl, (string)download.Element("url"));
         }
 

@@ -225,7 +225,8 @@ namespace Solvivia.SiliconCore.TeamsIntegration.Models
             var jsonPayload = "";
 
 
-            // The user's text is JSON-escaped; the file name and tooltip are inserted as they are.
+            // The file name, the user's text and the titles are JSON-escaped; the URLs are already
+            // escaped.
             jsonPayload = $@"{{
     ""$schema"": ""http://adaptivecards.io/schemas/adaptive-card.json"",
     ""type"": ""AdaptiveCard"",
@@ -233,7 +234,7 @@ namespace Solvivia.SiliconCore.TeamsIntegration.Models
     ""body"": [
         {{
             ""type"": ""TextBlock"",
-            ""text"": ""{attachment.Name}"",
+            ""text"": ""{System.Web.HttpUtility.JavaScriptStringEncode(attachment.Name)}"",
             ""size"": ""Large"",
             ""weight"": ""Bolder"",
             ""separator"": false,
@@ -253,7 +254,7 @@ namespace Solvivia.SiliconCore.TeamsIntegration.Models
             ""url"": ""{urlAsString}"",
             ""selectAction"": {{
                 ""type"": ""Action.OpenUrl"",
-     ""title"": ""{clickImageToolTip}"",
+     ""title"": ""{System.Web.HttpUtility.JavaScriptStringEncode(clickImageToolTip)}"",
   ""url"": ""{attachment.WebUrl}""
   }},
             ""spacing"": ""Medium""
@@ -263,7 +264,7 @@ namespace Solvivia.SiliconCore.TeamsIntegration.Models
             ""actions"": [
                 {{
                     ""type"": ""Action.OpenUrl"",
-                    ""title"": ""{downloadTitle}"",
+                    ""title"": ""{System.Web.HttpUtility.JavaScriptStringEncode(downloadTitle)}"",
     ""url"": ""{downloadLink}"",
   ""spacing"": ""Medium""
   }}
