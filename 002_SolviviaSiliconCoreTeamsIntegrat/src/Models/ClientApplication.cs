@@ -124,7 +124,7 @@ namespace Solvivia.SiliconCore.TeamsIntegration.Models
         {
             // Callers cannot await this method, so Authenticated changes only after the silent
             // request completes. With no cached account, MSAL throws MsalUiRequiredException and
-            // Authenticated becomes false.
+            // Authenticated becomes false, as it does on any other failure of the request.
             var accounts = await _clientApp.GetAccountsAsync();
 
             var firstAccount = accounts.FirstOrDefault();
@@ -142,6 +142,11 @@ namespace Solvivia.SiliconCore.TeamsIntegration.Models
                 // This indicates you need to call AcquireTokenInteractive to acquire a token
                 Authenticated = false;
             }
+            catch (Exception)
+            {
+                // A service or network failure must not escape this async void method.
+                Authenticated = false;
+            }
         }
         /// <summary>
         /// Prompt user for authentication
@@ -150,8 +155,8 @@ namespace Solvivia.SiliconCore.TeamsIntegration.Models
         public async Task<bool> PromptForAuthentication()
         {
 
-            // Any failure is swallowed, including the user closing the sign-in window. In that
-            // case Authenticated keeps its previous value.
+            // Any failure, including the user closing the sign-in window, returns false and
+            // Authenticated keeps its previous value.
             AuthenticationResult authResult = null;
             var accounts = await _clientApp.GetAccountsAsync();
 
@@ -176,7 +181,7 @@ namespace Solvivia.SiliconCore.TeamsIntegration.Models
                   Authenticated = true;
             }
            
-            return true;
+            return authResult != null;
         }
 
         /// <summary>
@@ -199,7 +204,7 @@ namespace Solvivia.SiliconCore.TeamsIntegration.Models
             {
                 // Registry.CurrentUser is already the root, so the HKEY_CURRENT_USER\ prefix must
                 // be removed from the stored path.
-                RegistryKey subRegistryKey = Registry.CurrentUser.OpenSubKey(_registryKey.Replace(@"HKEY_CURRENT_USER\", string.Empty), true);
+                using RegistryKey subRegistryKey = Registry.CurrentUser.OpenSubKey(_registryKey.Replace(@"HKEY_CURRENT_USER\", string.Empty), true);
                 if (subRegistryKey != null)
                 {
                     var teamsKey = subRegistryKey.GetValue(_tokenUniqueName);
