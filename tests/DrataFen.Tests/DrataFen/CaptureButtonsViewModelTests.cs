@@ -51,6 +51,15 @@ namespace DrataFen.Tests
         }
 
         [Theory]
+        [InlineData(0x12u, Key.LeftAlt)]
+        [InlineData(0xA4u, Key.LeftAlt)]
+        [InlineData(0xA5u, Key.RightAlt)]
+        public void Alt_key_codes_give_the_Alt_keys(uint vkc, Key expected)
+        {
+            Assert.Equal(expected, empty.ConvertVkcToKey(vkc));
+        }
+
+        [Theory]
         [InlineData(0u, ModifierKeys.None)]
         [InlineData(0x4002u, ModifierKeys.Control)]
         public void Modifier_mask_ignores_unknown_bits_and_an_empty_one_gives_None(uint mods, ModifierKeys expected)

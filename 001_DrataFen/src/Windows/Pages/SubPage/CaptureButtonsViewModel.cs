@@ -222,7 +222,7 @@ namespace DrataFen.Windows.Pages.SubPage
                 case VirtualKeyCode.CONTROL:
                     return Key.LeftCtrl;
                 case VirtualKeyCode.MENU:
-                    return Key.Home;
+                    return Key.LeftAlt;
                 case VirtualKeyCode.PAUSE:
                     return Key.Pause;
                 case VirtualKeyCode.CAPITAL:
@@ -452,9 +452,9 @@ namespace DrataFen.Windows.Pages.SubPage
                 case VirtualKeyCode.RCONTROL:
                     return Key.RightCtrl;
                 case VirtualKeyCode.LMENU:
-                    return Key.Apps;
+                    return Key.LeftAlt;
                 case VirtualKeyCode.RMENU:
-                    return Key.Apps;
+                    return Key.RightAlt;
                 case VirtualKeyCode.BROWSER_BACK:
                     return Key.BrowserBack;
                 case VirtualKeyCode.BROWSER_FORWARD:
