@@ -30,12 +30,9 @@ namespace DrataFen.Drawings
 
         public override void DrawThingy(Graphics g, float scalingFactor, float alternativeScalingFactor = 1f, bool fromEditorWindow = false)
         {
-            // Only a true flag is copied, so once set, editor mode persists across later calls.
-            if (fromEditorWindow)
-            {
-                FromEditorWindow = fromEditorWindow;
-                AlternativeScalingFactor = alternativeScalingFactor;
-            }
+            // Each draw takes its own flag and factor, so editor mode does not outlast its draw.
+            FromEditorWindow = fromEditorWindow;
+            AlternativeScalingFactor = alternativeScalingFactor;
 
             if (TextOptions.ShowBorder || TextOptions.ShowBackground)
             {

@@ -39,13 +39,10 @@ namespace DrataFen.Drawings
         {
             if (ArrowLine != null)
             {
-                // Only a true flag is copied. A later call with false leaves a previously set
-                // editor mode and factor in place.
-                if (fromEditorWindow)
-                {
-                    FromEditorWindow = fromEditorWindow;
-                    AlternativeScalingFactor = alternativeScalingFactor;
-                }
+                // Each draw takes its own flag and factor, so a draw outside the editor after one
+                // from it uses the plain font size.
+                FromEditorWindow = fromEditorWindow;
+                AlternativeScalingFactor = alternativeScalingFactor;
 
                 if (TextOptions.ShowBorder || TextOptions.ShowBackground)
                 {
@@ -446,6 +443,8 @@ namespace DrataFen.Drawings
                 Pen linePen = new Pen(borderColor, borderSize);
                 linePen.CustomEndCap = cap;
                 linePen.LineJoin = LineJoin.Round;
+                // The pen keeps its own copy of the cap.
+                cap.Dispose();
 
                 return linePen;
             }

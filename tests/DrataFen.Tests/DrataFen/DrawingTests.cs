@@ -171,6 +171,27 @@ namespace DrataFen.Tests
         }
 
         [Fact]
+        public void TextWithArrowShape_DrawnOutsideTheEditorAfterADrawFromIt_UsesThePlainFontSize()
+        {
+            TextDrawingWithArrowShape Shape() => new TextDrawingWithArrowShape
+            {
+                Text = "Hello",
+                TextOptions = Options(false),
+                Rectangle = new Rectangle(150, 120, 100, 40),
+                ArrowLine = new ArrowLine { X1 = 150, Y1 = 140, X2 = 90, Y2 = 140, StrokeThickness = 3 }
+            };
+            var shape = Shape();
+
+            // The editor shrinks the font by 2 / 0.5, from 15 to 11.
+            using (Draw(g => shape.DrawThingy2(g, 1f, ArrowPointDirection.Left, 0.5f, true)))
+            using (var again = Draw(g => shape.DrawThingy2(g, 1f, ArrowPointDirection.Left)))
+            using (var fresh = Draw(g => Shape().DrawThingy2(g, 1f, ArrowPointDirection.Left)))
+            {
+                Assert.Equal(Changed(fresh, new Rectangle(0, 0, 400, 300)), Changed(again, new Rectangle(0, 0, 400, 300)));
+            }
+        }
+
+        [Fact]
         public void TextWithArrowShape_WithoutArrowLine_DrawsNothing()
         {
             var shape = new TextDrawingWithArrowShape { Text = "Hello", TextOptions = Options(true), Rectangle = new Rectangle(150, 120, 100, 40) };
