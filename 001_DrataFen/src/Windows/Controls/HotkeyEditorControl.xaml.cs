@@ -103,11 +103,12 @@ namespace DrataFen.Windows.Controls
                     key = e.SystemKey;
                 }
                 Vkc = (uint)KeyInterop.VirtualKeyFromKey(key);
-                // A bare Delete, Backspace or Escape clears the shown hotkey but leaves listening
-                // on, so the user can still type a combination.
+                // A bare Delete or Backspace clears the shown hotkey and its key but leaves listening
+                // on, so the user can still type a combination. Escape has ended the edit on key down.
                 if (modifiers == ModifierKeys.None && (key == Key.Delete || key == Key.Back || key == Key.Escape))// reset
                 {
                     Hotkey = null;
+                    Vkc = 0;
                 }
                 else
                 {
@@ -201,27 +202,26 @@ namespace DrataFen.Windows.Controls
         }
 
         /// <summary>
-        /// Compares with == rather than testing bits, so only a single modifier maps; a combined
-        /// value such as Control|Shift gives 0.
+        /// Each modifier held adds its bit, so Control|Shift gives 0x6.
         /// </summary>
         public uint ConvertModsToUint(ModifierKeys modifierKeys)
         {
             uint modifierConverted = 0;
-            if (modifierKeys == ModifierKeys.Alt)
+            if (modifierKeys.Has(ModifierKeys.Alt))
             {
                 modifierConverted |= 0x0001;
             }
 
-            if (modifierKeys == ModifierKeys.Control)
+            if (modifierKeys.Has(ModifierKeys.Control))
             {
                 modifierConverted |= 0x0002;
             }
 
-            if (modifierKeys == ModifierKeys.Shift)
+            if (modifierKeys.Has(ModifierKeys.Shift))
             {
                 modifierConverted |= 0x0004;
             }
-            if (modifierKeys == ModifierKeys.Windows)
+            if (modifierKeys.Has(ModifierKeys.Windows))
             {
                 modifierConverted |= 0x0008;
             }
@@ -344,10 +344,11 @@ namespace DrataFen.Windows.Controls
 
         private void HotkeyTextBox_PreviewKeyDown(object sender, KeyEventArgs e)
         {
-            // Escape is caught on key down to cancel: values are restored from the backup and
-            // nothing is saved. The following key up still reaches the key-up handler.
-            if (e.Key == Key.Escape) //cancel
+            // Escape is caught on key down to cancel an edit: listening stops, values are restored
+            // from the backup and nothing is saved.
+            if (e.Key == Key.Escape && listenForKeyPresses) //cancel
             {
+                listenForKeyPresses = false;
                 waswindowskeypressed = false;
                 var currenthotkey = Confs.Where(x => x.Type == HotkeyType).FirstOrDefault();
                 Vkc = vkcbackup;
