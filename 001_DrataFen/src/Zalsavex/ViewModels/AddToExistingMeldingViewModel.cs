@@ -209,11 +209,11 @@ namespace DrataFen.Zalsavex.ViewModels
                 return hasImageTextError;
             }
 
-            // Assigning this does not call SetCanSend, so CanSend only takes the new value into
-            // account on the next selection change.
+            // Assigning this reruns SetCanSend, so an error blocks sending at once.
             set
             {
                 hasImageTextError = value;
+                SetCanSend();
                 OnPropertyChanged(nameof(HasImageTextError));
                 OnPropertyChanged(nameof(CanSend));
                 OnPropertyChanged(nameof(SendOpacity));

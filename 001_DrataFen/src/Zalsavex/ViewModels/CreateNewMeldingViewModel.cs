@@ -57,6 +57,7 @@ namespace DrataFen.Zalsavex.ViewModels
         Brush sendBackground;
 
         bool hasImageTextError;
+        bool handedOn;
         bool canSend;
         bool isEnvironmentRequired = false;
         bool isVersionRequired = false;
@@ -353,7 +354,7 @@ namespace DrataFen.Zalsavex.ViewModels
                 }
             }
         }
-        public bool HasImageTextError { get => hasImageTextError; set { hasImageTextError = value; OnPropertyChanged(nameof(HasImageTextError)); OnPropertyChanged(nameof(CanSend)); } }
+        public bool HasImageTextError { get => hasImageTextError; set { hasImageTextError = value; SetCanSend(); OnPropertyChanged(nameof(HasImageTextError)); OnPropertyChanged(nameof(CanSend)); } }
         public bool CanSend { get => canSend; set { canSend = value; OnPropertyChanged(nameof(CanSend)); OnPropertyChanged(nameof(SendBackground)); OnPropertyChanged(nameof(SendOpacity)); } }
         /// <summary>
         /// True when the form holds anything beyond the configured defaults and the first capture.
@@ -397,13 +398,10 @@ namespace DrataFen.Zalsavex.ViewModels
                 {
                     return true;
                 }
-                else if (ReportedBy is not null)
-                {
-                    if (ZalsavexGlobals.CurrentUserId.HasValue &&
+                else if (ReportedBy is not null && ZalsavexGlobals.CurrentUserId.HasValue &&
                     ZalsavexGlobals.CurrentUserId.Value != ReportedBy.Id)
-                    {
-                        return true;
-                    }
+                {
+                    return true;
                 }
                 else if (DetectedInVersion is not null)
                 {
@@ -482,10 +480,14 @@ namespace DrataFen.Zalsavex.ViewModels
         }
         /// <summary>
         /// Only MP4 entries are disposed here, through Mp4Stream. The copy constructors hand this
-        /// same collection instance on to the view model they create.
+        /// same collection instance on to the view model they create, which then owns it.
         /// </summary>
         ~CreateNewMeldingViewModel()
         {
+            if (handedOn)
+            {
+                return;
+            }
             foreach (var item in ImagesWithFilenames)
             {
                 if (item.FileType == FileType.Mp4)
@@ -546,6 +548,7 @@ namespace DrataFen.Zalsavex.ViewModels
             CanEditReportedBy = createNewMeldingViewModel.canEditReportedBy;
             CanEditStatus = createNewMeldingViewModel.CanEditStatus;
             ImagesWithFilenames = createNewMeldingViewModel.ImagesWithFilenames;
+            createNewMeldingViewModel.handedOn = true;
             AdditionalFiles = createNewMeldingViewModel.AdditionalFiles;
             // The required flags are assigned after the selections. Each setter reruns SetCanSend,
             // so CanSend ends up reflecting the copied flags together with the copied fields.
@@ -585,6 +588,7 @@ namespace DrataFen.Zalsavex.ViewModels
             CanEditStatus = createNewMeldingViewModel.CanEditStatus;
             VisibleForMembers = createNewMeldingViewModel.VisibleForMembers;
             ImagesWithFilenames = createNewMeldingViewModel.ImagesWithFilenames;
+            createNewMeldingViewModel.handedOn = true;
             #endregion
 
             // The new capture is appended to the shared collection and becomes its last item,
@@ -634,6 +638,7 @@ namespace DrataFen.Zalsavex.ViewModels
             CanEditReportedBy = createNewMeldingViewModel.canEditReportedBy;
             CanEditStatus = createNewMeldingViewModel.CanEditStatus;
             ImagesWithFilenames = createNewMeldingViewModel.ImagesWithFilenames;
+            createNewMeldingViewModel.handedOn = true;
             #endregion
             // The video entry is appended to the shared collection and becomes its last item.
             ImagesWithFilenames.Add(new ImageWithFileName(mp4, filepath,actualSavedPath));
@@ -719,8 +724,7 @@ namespace DrataFen.Zalsavex.ViewModels
                     canSend = false;
                 }
             }
-            // HasImageTextError is only read here. Its setter does not rerun this method, so a
-            // change to it reaches CanSend only on the next SetCanSend call.
+            // HasImageTextError's setter reruns this method.
             if (HasImageTextError)
             {
                 canSend = false;
