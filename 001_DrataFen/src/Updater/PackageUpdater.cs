@@ -20,9 +20,9 @@ namespace DrataFen.Updater
         {
             try
             {
-                WebClient client = new WebClient();
-                Stream stream = client.OpenRead("https://help.ticketdesk.example/media/9828/version.txt");
-                StreamReader reader = new StreamReader(stream);
+                using WebClient client = new WebClient();
+                using Stream stream = client.OpenRead("https://help.ticketdesk.example/media/9828/version.txt");
+                using StreamReader reader = new StreamReader(stream);
                 Version newVersion = new Version(await reader.ReadToEndAsync());
 
                 Version packageVersion = AppConfig.last_version;
@@ -44,9 +44,9 @@ namespace DrataFen.Updater
         {
             try
             {
-                WebClient client = new WebClient();
-                Stream stream = client.OpenRead("https://capturetool.product.example/media/uw1bjs3y/version.txt");
-                StreamReader reader = new StreamReader(stream);
+                using WebClient client = new WebClient();
+                using Stream stream = client.OpenRead("https://capturetool.product.example/media/uw1bjs3y/version.txt");
+                using StreamReader reader = new StreamReader(stream);
                 Version newVersion = new Version(await reader.ReadToEndAsync());
 
                 Version packageVersion = AppConfig.last_version;
@@ -73,7 +73,17 @@ namespace DrataFen.Updater
             if (progressDialogController != null)
             {
                 var request = WebRequest.Create(downloadLink.AbsoluteUri);
-                var msiResponse = (HttpWebResponse)request.GetResponse();
+                HttpWebResponse msiResponse;
+                try
+                {
+                    msiResponse = (HttpWebResponse)request.GetResponse();
+                }
+                catch (WebException ex) when (ex.Response != null)
+                {
+                    // An error status (404 and the like) comes with its response, whose status
+                    // sends the download to the zip link below.
+                    msiResponse = (HttpWebResponse)ex.Response;
+                }
                 if (msiResponse.StatusDescription == "OK")
                 {
                     var fileSize = msiResponse.Headers.Get("Content-Length");
@@ -99,6 +109,7 @@ namespace DrataFen.Updater
                     App.TempMsiPath = Path.Combine(Path.GetTempPath(), myUniqueFileName);
                     unzip = true;
                 }
+                msiResponse.Close();
 
                 if (File.Exists(App.TempMsiPath))
                 {
