@@ -26,7 +26,7 @@ namespace DrataFen.ValidationRules
     {
         public static void ValidationMarkInvalid(RadAutoCompleteBox textBox, string errorContent)
         {
-            DependencyProperty dependencyProperty = Selector.SelectedItemProperty;
+            DependencyProperty dependencyProperty = RadAutoCompleteBox.SelectedItemProperty;
             if (!BindingOperations.IsDataBound(textBox, dependencyProperty))
             {
                 Binding binding = new Binding("CodeBehind")
