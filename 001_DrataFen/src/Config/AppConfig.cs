@@ -288,14 +288,14 @@ namespace DrataFen.Config
             get
             {
 
-                var startupKey = Microsoft.Win32.Registry.CurrentUser.OpenSubKey(@"SOFTWARE\Microsoft\Windows\CurrentVersion\Run", true);
+                using var startupKey = Microsoft.Win32.Registry.CurrentUser.OpenSubKey(@"SOFTWARE\Microsoft\Windows\CurrentVersion\Run", true);
                 return startupKey.GetValue("DrataFentureTool") != null;
 
 
             }
             set
             {
-                var startupKey = Microsoft.Win32.Registry.CurrentUser.OpenSubKey(@"SOFTWARE\Microsoft\Windows\CurrentVersion\Run", true);
+                using var startupKey = Microsoft.Win32.Registry.CurrentUser.OpenSubKey(@"SOFTWARE\Microsoft\Windows\CurrentVersion\Run", true);
                 if (value)
                 {
                     // Stores the path of the running assembly, so moving the executable leaves the
