@@ -126,6 +126,31 @@ namespace DrataFen.Windows.Childwindows
 
 				backgroundWorker.DoWork += delegate (object o, DoWorkEventArgs ea)
 				{
+					if (isRefresh)
+					{
+						try
+						{
+							// A refresh fetches the user again, which reloads its organizations and
+							// their teams. Without a refresh, the cached organizations are shown.
+							App.TeamsUser = App.TeamsClient.GetUser(false).Result;
+						}
+						catch (AggregateException ex) when (ex.InnerException is NoInternetException)
+						{
+							this.Dispatcher.Invoke(() =>
+							{
+								App.TeamsClientApplication.Authenticated = false;
+								App.TeamsUser = null;
+								App.MainScreen.SetTeamsStatus();
+							});
+						}
+					}
+
+					// After a NoInternetException, Authenticated is false and nothing is bound.
+					if (!App.TeamsClientApplication.Authenticated)
+					{
+						return;
+					}
+
 					// The body runs through Dispatcher.Invoke because it sets ItemsSource and
 					// SelectedItem on controls owned by the UI thread. The worker mainly drives
 					// the busy indicator and button state around it.
