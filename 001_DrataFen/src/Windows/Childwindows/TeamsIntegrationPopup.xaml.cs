@@ -11,6 +11,7 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using Telerik.Windows.Controls;
+using Telerik.Windows.Data;
 
 namespace DrataFen.Windows.Childwindows
 {
@@ -474,6 +475,7 @@ namespace DrataFen.Windows.Childwindows
                 var searchOrgs = App.TeamsUser.Organizations;
                 var filter = new RadDataFilter();
                 filter.Source = searchOrgs;
+                filter.FilterDescriptors.Add(new FilterDescriptor("DisplayName", FilterOperator.Contains, OrgsSearch.CurrentText));
 
                 // The results are sorted by DisplayName. Any exception is swallowed and the list
                 // is left as it was.
@@ -496,6 +498,7 @@ namespace DrataFen.Windows.Childwindows
                 var searchTeams = selectedOrg.Teams;
                 var filter = new RadDataFilter();
                 filter.Source = searchTeams;
+                filter.FilterDescriptors.Add(new FilterDescriptor("DisplayName", FilterOperator.Contains, TeamsSearch.CurrentText));
 
                 var filteredTeams = filter.FilteredSource.Cast<Team>().OrderBy(x => x.DisplayName);
 
@@ -516,6 +519,7 @@ namespace DrataFen.Windows.Childwindows
                 var searchChannels = selectedTeam.Channels;
                 var filter = new RadDataFilter();
                 filter.Source = searchChannels;
+                filter.FilterDescriptors.Add(new FilterDescriptor("DisplayName", FilterOperator.Contains, ChannelsSearch.CurrentText));
 
                 var filteredChannels = filter.FilteredSource.Cast<Channel>().OrderBy(x => x.DisplayName);
 
