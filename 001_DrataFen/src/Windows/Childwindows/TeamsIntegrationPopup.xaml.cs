@@ -366,12 +366,12 @@ namespace DrataFen.Windows.Childwindows
         }
 
         /// <summary>
-        /// Send is shown only when an organization, team and channel are all selected. The file
-        /// name handler sets the same visibility independently, so whichever runs last decides.
+        /// Send is shown only when an organization, team and channel are all selected and the file
+        /// name is not empty.
         /// </summary>
         private void SetSendButtonVisibility()
         {
-            if (defaultChannelList.SelectedItem != null && defaultOrgList.SelectedItem != null && defaultTeamList.SelectedItem != null)
+            if (defaultChannelList.SelectedItem != null && defaultOrgList.SelectedItem != null && defaultTeamList.SelectedItem != null && !string.IsNullOrEmpty(filename.Text))
             {
                 sendButton.Visibility = Visibility.Visible;
             }
@@ -383,9 +383,10 @@ namespace DrataFen.Windows.Childwindows
 
         private void UserControl_KeyDown(object sender, KeyEventArgs e)
         {
-            // Return sends only while the button is enabled, meaning no load is in progress. It
-            // builds the same payload as the Send button.
-            if (e.Key == Key.Return && sendButton.IsEnabled == true)
+            // Return sends only while the button is enabled, meaning no load is in progress, and
+            // shown, meaning all three selections and a file name are present. It builds the same
+            // payload as the Send button.
+            if (e.Key == Key.Return && sendButton.IsEnabled == true && sendButton.Visibility == Visibility.Visible)
             {
                 dynamic entity = new ExpandoObject();
                 entity.Org = defaultOrgList.SelectedItem;
@@ -401,7 +402,8 @@ namespace DrataFen.Windows.Childwindows
         }
 
         /// <summary>
-        /// An empty file name hides Send, even when all three selections are present.
+        /// An empty file name hides Send, even when all three selections are present. Otherwise Send
+        /// is shown only when all three are selected.
         /// </summary>
         private void filename_TextChanged(object sender, TextChangedEventArgs e)
         {
@@ -411,7 +413,7 @@ namespace DrataFen.Windows.Childwindows
             }
             else
             {
-                sendButton.Visibility = Visibility.Visible;
+                SetSendButtonVisibility();
             }
         }
 
