@@ -322,6 +322,12 @@ namespace DrataFen.Windows.Childwindows
 					{
 						this.Dispatcher.Invoke(() =>
 						{
+							// A load for a team that is no longer selected binds nothing, so a
+							// slower earlier load cannot replace the newer team's channels.
+							if (defaultTeamList.SelectedItem != team)
+							{
+								return;
+							}
 							// ItemsSource is reset to null first. This makes the list rebind even
 							// when team.Channels is the same list instance as before.
 							defaultChannelList.ItemsSource = null;

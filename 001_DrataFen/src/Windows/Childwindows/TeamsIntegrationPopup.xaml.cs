@@ -292,6 +292,12 @@ namespace DrataFen.Windows.Childwindows
                     {
                         this.Dispatcher.BeginInvoke(new Action(() =>
                         {
+                            // A load for a team that is no longer selected binds nothing, so a
+                            // slower earlier load cannot replace the newer team's channels.
+                            if (defaultTeamList.SelectedItem != selectedTeam)
+                            {
+                                return;
+                            }
                             // ItemsSource is reset to null first, so the combo box rebinds even
                             // when the same collection instance is assigned again.
                             defaultChannelList.ItemsSource = null;
