@@ -199,6 +199,7 @@ namespace DrataFen.Windows.Childwindows
                             this.Dispatcher.Invoke(new Action(() =>
                             {
                                 App.TeamsClientApplication.Authenticated = false;
+                                App.TeamsUser = null;
                                 App.MainScreen.SetTeamsStatus();
                             }));
                         }
