@@ -152,8 +152,8 @@ namespace DrataFen.Windows.Childwindows
 					}
 
 					// The body runs through Dispatcher.Invoke because it sets ItemsSource and
-					// SelectedItem on controls owned by the UI thread. The worker mainly drives
-					// the busy indicator and button state around it.
+					// SelectedItem on controls owned by the UI thread. Apart from a refresh, the
+					// worker mainly drives the busy indicator and button state around it.
 					this.Dispatcher.Invoke(() =>
 					{
 						// Setting SelectedItem below raises defaultOrgList_SelectionChanged, which
