@@ -381,10 +381,13 @@ namespace DrataFen.Windows
 
                 te = sender_.Text;
 
-                // Convert.ToInt32 throws on non-numeric or out-of-range text, and nothing here
-                // catches it. The value is divided back to window units: 300 typed at scale 1.5
-                // gives 200.
-                var val = (Convert.ToInt32(te) / scalingFactor);
+                // Non-numeric or out-of-range text leaves the selection as it is. The value is
+                // divided back to window units: 300 typed at scale 1.5 gives 200.
+                if (!int.TryParse(te, out int typed))
+                {
+                    return;
+                }
+                var val = (typed / scalingFactor);
                 // The sign is applied separately, so the net effect is bottom = top + val. For
                 // example, height 150 with val 200 moves Cut_br.Y down by 50.
                 var delta = Math.Abs(rect.Height - val);
@@ -419,7 +422,11 @@ namespace DrataFen.Windows
 
                 te = sender_.Text;
 
-                var val = (Convert.ToInt32(te) / scalingFactor);
+                if (!int.TryParse(te, out int typed))
+                {
+                    return;
+                }
+                var val = (typed / scalingFactor);
                 var delta = Math.Abs(rect.Width - val);
                 if (val > rect.Width)
                 {
