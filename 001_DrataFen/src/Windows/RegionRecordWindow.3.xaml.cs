@@ -128,12 +128,9 @@ namespace DrataFen.Windows
                                     File.Delete(filepath);
                                 }
 
-                                if (forZalsavexCapture)
-                                {
-                                    // Only the Zalsavex path returns the gif path. Otherwise
-                                    // filepath keeps the mp4 name.
-                                    filepath = gifPath;
-                                }
+                                // The mp4 at filepath is gone, so both paths measure and
+                                // return the gif.
+                                filepath = gifPath;
                             }
 
 
@@ -172,10 +169,7 @@ namespace DrataFen.Windows
                                     File.Delete(sr.Options.OutputPath);   
                                 }
 
-                                if (forZalsavexCapture)
-                                {
-                                    filepath = gifPath;
-                                }
+                                filepath = gifPath;
                             }
                             else
                             {
