@@ -438,6 +438,9 @@ namespace DrataFen.Windows
         {
             baseImage.Dispose();
             baseImage = TakeFullScreen();
+            // The loop runs to the end, so every effect shape gets the new image even when an
+            // earlier shape blocks the placement.
+            bool allowed = true;
             foreach (var item in cvsMain.Children)
             {
                 if (item is ShapeWrapper)
@@ -452,7 +455,7 @@ namespace DrataFen.Windows
 
                     if (item2.colorsTabs.Visibility != Visibility.Collapsed || item2.disposeButton.IsMouseDirectlyOver || item2.disposeButton.IsMouseOver || item2.rectangleLineColor2.IsOpen)
                     {
-                        return false;
+                        allowed = false;
                     }
                 }
                 else if (item is ArrowShape)
@@ -463,12 +466,12 @@ namespace DrataFen.Windows
                     {
                         if (item2.ArrowActions.IsMouseDirectlyOver || item2.ArrowActions.IsMouseOver || item2.ArrowActions.lineColor.IsOpen)
                         {
-                            return false;
+                            allowed = false;
                         }
                     }
                 }
             }
-            return true;
+            return allowed;
         }
 
 
