@@ -200,6 +200,8 @@ namespace DrataFen.Windows
 				CloseAnimationType = CalloutAnimation.FadeMoveAndScale,
 				AutoClose = false
 			};
+
+			CalloutPopupService.Show(radcallout, (System.Windows.FrameworkElement)(btnSettings), settings);
 		}
 
 		private void btnEditStopRecordHotKey_Click(object sender, System.Windows.RoutedEventArgs e)
