@@ -641,8 +641,9 @@ namespace DrataFen.Windows
             else if (lastShape is FreehandShape)
             {
                 // For freehand, the element one below the top is removed, matching
-                // updateBtnRevert(true), which looks at Count - 2 when brushing.
-                cvsMain.Children.RemoveAt(cvsMain.Children.Count - 2);
+                // updateBtnRevert(true), which looks at Count - 2 when brushing, or at the layer
+                // itself when it is the only child.
+                cvsMain.Children.RemoveAt(Math.Max(cvsMain.Children.Count - 2, 0));
                 updateBtnRevert(true);
             }
 
