@@ -93,9 +93,10 @@ namespace DrataFen.Windows
 
             if (!e.Handled)
             {
-                // During recording, the selection snaps to the window under the pointer, if window
-                // highlighting is enabled in the settings.
-                if (State == RegionRecordState.Recording && rectSet != null && showResizeButtons)
+                // Before a region is chosen, the selection snaps to the window under the pointer, if
+                // window highlighting is enabled in the settings. Once recording starts the
+                // recorder's area is fixed, so the frame stays where it is.
+                if (State == RegionRecordState.Ready && rectSet != null && showResizeButtons)
                 {
                     if (AppConfig.cap_window_highlight)
                     {
