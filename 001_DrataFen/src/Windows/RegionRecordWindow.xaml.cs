@@ -45,8 +45,6 @@ namespace DrataFen.Windows
             // The quality enum value is used directly as the combo index, so the enum order must
             // match the order of the combo items.
             recordingQuality.SelectedIndex = (int)recordingQualityOption;
-            // Reads recordAudio and recordInputAudio, so it must run after they are loaded above.
-            SetRecordingIcon();
             checkScaleOutPut.IsChecked = scaleRecording;
             scaleX.Value = recordingScaleX;
             scaleY.Value = recordingScaleY;
@@ -77,6 +75,9 @@ namespace DrataFen.Windows
                 checkRecordAudio.Visibility = Visibility.Visible;
                 additionalOptions.Visibility = Visibility.Visible;
             }
+            // Reads recordAudio, recordInputAudio and the format index, so it must run after they
+            // are set above.
+            SetRecordingIcon();
             // Subscribed only after SelectedIndex is assigned, so loading the saved format does
             // not raise the change handler.
             recordingType.SelectionChanged += RecordingType_SelectionChanged;
@@ -218,7 +219,6 @@ namespace DrataFen.Windows
             recordAudio = App.CanRecordAudio && AppConfig.record_audio;
             recordInputAudio = AppConfig.record_input_audio;
             recordingQuality.SelectedIndex = (int)recordingQualityOption;
-            SetRecordingIcon();
             checkScaleOutPut.IsChecked = scaleRecording;
             scaleX.Value = recordingScaleX;
             scaleY.Value = recordingScaleY;
@@ -252,6 +252,7 @@ namespace DrataFen.Windows
                 btnWithInputAudio.Visibility = Visibility.Visible;
                 checkRecordInputAudio.Visibility = Visibility.Visible;
             }
+            SetRecordingIcon();
             recordingType.SelectionChanged += RecordingType_SelectionChanged;
             recordingQuality.Visibility = Visibility.Collapsed;
             recordingQualityText.Visibility = Visibility.Collapsed;
@@ -371,7 +372,6 @@ namespace DrataFen.Windows
             recordAudio = App.CanRecordAudio && AppConfig.record_audio;
             recordInputAudio = AppConfig.record_input_audio;
             recordingQuality.SelectedIndex = (int)recordingQualityOption;
-            SetRecordingIcon();
             checkScaleOutPut.IsChecked = scaleRecording;
             scaleX.Value = recordingScaleX;
             scaleY.Value = recordingScaleY;
@@ -399,6 +399,7 @@ namespace DrataFen.Windows
                 btnWithAudio.Visibility = Visibility.Visible;
                 additionalOptions.Visibility = Visibility.Visible;
             }
+            SetRecordingIcon();
             recordingType.SelectionChanged += RecordingType_SelectionChanged;
             recordingQuality.Visibility = Visibility.Collapsed;
             recordingQualityText.Visibility = Visibility.Collapsed;
