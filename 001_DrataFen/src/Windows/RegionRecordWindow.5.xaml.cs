@@ -297,9 +297,10 @@ namespace DrataFen.Windows
             // Bitmap lets the stream be disposed here and releases the file.
             using (Stream bmpStream = System.IO.File.Open(fileName, System.IO.FileMode.Open))
             {
-                Drawing.Image image = Drawing.Image.FromStream(bmpStream);
-
-                bitmap = new Drawing.Bitmap(image);
+                using (Drawing.Image image = Drawing.Image.FromStream(bmpStream))
+                {
+                    bitmap = new Drawing.Bitmap(image);
+                }
             }
             return bitmap;
         }
