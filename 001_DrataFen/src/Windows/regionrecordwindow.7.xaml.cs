@@ -96,12 +96,14 @@ namespace DrataFen.Windows
 							startInfo.Arguments = "/s \"" + VacPath + "\"";
 							startInfo.Verb = "runas";
 
-							Process process = new Process();
-							process.StartInfo = startInfo;
-							process.Start();
-							// This blocks the UI thread until regsvr32 exits, so the capability
-							// check below sees the finished registration.
-							process.WaitForExit();
+							using (Process process = new Process())
+							{
+								process.StartInfo = startInfo;
+								process.Start();
+								// This blocks the UI thread until regsvr32 exits, so the capability
+								// check below sees the finished registration.
+								process.WaitForExit();
+							}
 						}
 						catch (Exception exc)
 						{
