@@ -403,9 +403,10 @@ namespace DrataFen.Windows
                     };
                     myStoryboard.Completed += (s, e) =>
                     {
-                        // On completion the circle is cleared and the name is freed, which lets
-                        // the next click draw a new marker; the path itself stays in the canvas.
+                        // On completion the circle is cleared, the path leaves the canvas and the
+                        // name is freed, which lets the next click draw a new marker.
                         myPath.Data = null;
+                        cvsMain.Children.Remove(myPath);
                         try
                         {
                             this.UnregisterName("MyEllipseGeometry");
