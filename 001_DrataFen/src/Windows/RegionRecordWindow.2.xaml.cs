@@ -862,14 +862,14 @@ namespace DrataFen.Windows
                     }
                     else
                     {
-                        // For step shapes at non-unit scaling, the height is scaled too. Other
-                        // branches add r.Height unscaled, so their offset grows with scaling.
+                        // r.Height is in physical pixels, so it is divided by scalingFactor like
+                        // the position.
                         sw.Update(new System.Drawing.Point((int)transformP.X - 5, (int)transformP.Y + ((int)((r.Height / scalingFactor))) + 5), false);
                     }
                 }
                 else
                 {
-                    sw.Update(new System.Drawing.Point((int)transformP.X + 3, (int)transformP.Y + r.Height + 7), false);
+                    sw.Update(new System.Drawing.Point((int)transformP.X + 3, (int)transformP.Y + ((int)((r.Height / scalingFactor))) + 7), false);
                 }
             }
             else if (arrowShape != null)
@@ -880,7 +880,7 @@ namespace DrataFen.Windows
                 }
                 else
                 {
-                    sw.Update(new System.Drawing.Point((int)transformP.X, (int)transformP.Y + r.Height + 10), false);
+                    sw.Update(new System.Drawing.Point((int)transformP.X, (int)transformP.Y + ((int)((r.Height / scalingFactor))) + 10), false);
                 }
             }
 
