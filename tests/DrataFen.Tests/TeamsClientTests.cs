@@ -193,6 +193,11 @@ namespace DrataFen.Tests
             var unknown = new Team { Id = Guid.NewGuid().ToString(), Channels = new System.Collections.Generic.List<Channel>() };
 
             await Assert.ThrowsAsync<NoInternetException>(() => client.UpdateChannelsForTeam(unknown));
+
+            // Without a cached account every request is refused by Graph.
+            var signedIn = client.ClientApplication.PublicClientApp;
+            await signedIn.RemoveAsync((await signedIn.GetAccountsAsync()).Single());
+            await Assert.ThrowsAsync<NoInternetException>(() => client.UpdateTeamsForOrganization(new Organization()));
         }
     }
 }

@@ -72,31 +72,38 @@ namespace Solvivia.SiliconCore.TeamsIntegration.Models
         public async Task<List<Team>> UpdateTeamsForOrganization(Organization organization)
         {
             // Returns every team the signed-in user joined, from the first result page only. Each
-            // team has an empty Channels list. Unlike the other methods, Graph errors propagate
-            // here without being wrapped.
-            Random random = new Random();
-            IUserJoinedTeamsCollectionPage teams =
-            await GraphServiceClient
-            .Me
-            .JoinedTeams
-            .Request()
-            .GetAsync();
-            List<Team> newListOfTeams = new List<Team>();
-            foreach (var team in teams)
+            // team has an empty Channels list. Like the other methods, a Graph error surfaces as
+            // NoInternetException.
+            try
             {
-                newListOfTeams.Add(new Team()
+                Random random = new Random();
+                IUserJoinedTeamsCollectionPage teams =
+                await GraphServiceClient
+                .Me
+                .JoinedTeams
+                .Request()
+                .GetAsync();
+                List<Team> newListOfTeams = new List<Team>();
+                foreach (var team in teams)
                 {
-                    Id = team.Id,
-                    DisplayName = team.DisplayName,
-                    Description = team.Description,
-                    WebUrl = team.WebUrl,
-                    IsArchived = team.IsArchived.GetValueOrDefault(),
-                    Channels = new List<Channel>(),
-                    Visibility = team.Visibility
-                });
-            }
+                    newListOfTeams.Add(new Team()
+                    {
+                        Id = team.Id,
+                        DisplayName = team.DisplayName,
+                        Description = team.Description,
+                        WebUrl = team.WebUrl,
+                        IsArchived = team.IsArchived.GetValueOrDefault(),
+                        Channels = new List<Channel>(),
+                        Visibility = team.Visibility
+                    });
+                }
 
-            return newListOfTeams;
+                return newListOfTeams;
+            }
+            catch (Exception)
+            {
+                throw new NoInternetException();
+            }
         }
 
         /// <summary>

@@ -222,10 +222,8 @@ namespace DrataFen.Windows.Childwindows
 							// are shown as they are.
 							organization.Teams = App.TeamsClient.UpdateTeamsForOrganization(organization).Result;
 						}
-						catch (AggregateException ex) when (ex.InnerException is NoInternetException || ex.InnerException is Microsoft.Graph.ServiceException)
+						catch (AggregateException ex) when (ex.InnerException is NoInternetException)
 						{
-							// UpdateTeamsForOrganization does not wrap Graph errors, so a lost
-							// connection arrives here as ServiceException.
 							// The auth state and main-window status are changed on the UI thread,
 							// because SetTeamsStatus updates the main screen.
 							this.Dispatcher.Invoke(() =>

@@ -190,10 +190,8 @@ namespace DrataFen.Windows.Childwindows
                         {
                             selectedOrg.Teams = App.TeamsClient.UpdateTeamsForOrganization(selectedOrg).Result;
                         }
-                        catch (AggregateException ex) when (ex.InnerException is NoInternetException || ex.InnerException is Microsoft.Graph.ServiceException)
+                        catch (AggregateException ex) when (ex.InnerException is NoInternetException)
                         {
-                            // UpdateTeamsForOrganization does not wrap Graph errors, so a lost
-                            // connection arrives here as ServiceException.
                             // Invoke is synchronous, so Authenticated is already false when it is
                             // checked below, and the team list is then left unchanged.
                             this.Dispatcher.Invoke(new Action(() =>
