@@ -122,38 +122,20 @@ namespace DrataFen.Windows.Childwindows
 		{
 			if (App.TeamsUser != null && App.TeamsClientApplication.Authenticated)
 			{
+				if (isRefresh)
+				{
+					// A refresh fetches the user again, which reloads its organizations, and then
+					// comes back here without a refresh.
+					LoadTeamsUser();
+					return;
+				}
 				var backgroundWorker = new BackgroundWorker();
 
 				backgroundWorker.DoWork += delegate (object o, DoWorkEventArgs ea)
 				{
-					if (isRefresh)
-					{
-						try
-						{
-							// A refresh fetches the user again, which reloads its organizations and
-							// their teams. Without a refresh, the cached organizations are shown.
-							App.TeamsUser = App.TeamsClient.GetUser(false).Result;
-						}
-						catch (AggregateException ex) when (ex.InnerException is NoInternetException)
-						{
-							this.Dispatcher.Invoke(() =>
-							{
-								App.TeamsClientApplication.Authenticated = false;
-								App.TeamsUser = null;
-								App.MainScreen.SetTeamsStatus();
-							});
-						}
-					}
-
-					// After a NoInternetException, Authenticated is false and nothing is bound.
-					if (!App.TeamsClientApplication.Authenticated)
-					{
-						return;
-					}
-
 					// The body runs through Dispatcher.Invoke because it sets ItemsSource and
-					// SelectedItem on controls owned by the UI thread. Apart from a refresh, the
-					// worker mainly drives the busy indicator and button state around it.
+					// SelectedItem on controls owned by the UI thread. The worker mainly drives
+					// the busy indicator and button state around it.
 					this.Dispatcher.Invoke(() =>
 					{
 						// Setting SelectedItem below raises defaultOrgList_SelectionChanged, which

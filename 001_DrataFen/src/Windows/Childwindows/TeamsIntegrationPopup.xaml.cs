@@ -105,38 +105,19 @@ namespace DrataFen.Windows.Childwindows
         {
             if (App.TeamsUser != null && App.TeamsClientApplication.Authenticated)
             {
+                if (isRefresh)
+                {
+                    // A refresh fetches the user again, which reloads its organizations, and then
+                    // comes back here without a refresh.
+                    LoadTeamsUser();
+                    return;
+                }
                 BackgroundWorker orgWorker = new BackgroundWorker();
                 orgWorker.DoWork += (o, ea) =>
                 {
-                    if (isRefresh)
-                    {
-                        try
-                        {
-                            // A refresh fetches the user again, which reloads its organizations
-                            // and their teams. Without a refresh, the cached organizations are bound.
-                            App.TeamsUser = App.TeamsClient.GetUser().Result;
-                        }
-                        catch (AggregateException ex) when (ex.InnerException is NoInternetException)
-                        {
-                            this.Dispatcher.Invoke(() =>
-                            {
-                                App.TeamsClientApplication.Authenticated = false;
-                                App.TeamsUser = null;
-                                App.MainScreen.SetTeamsStatus();
-                            });
-                        }
-                    }
-
-                    // After a connection failure nothing is bound, so the combo box keeps its
-                    // previous organizations.
-                    if (!App.TeamsClientApplication.Authenticated)
-                    {
-                        return;
-                    }
-
-                    // Without a refresh the worker does no background work of its own: it only
-                    // queues the list binding onto the UI thread. So RunWorkerCompleted can run
-                    // before or after the organizations are bound.
+                    // The worker does no background work of its own: it only queues the list
+                    // binding onto the UI thread. So RunWorkerCompleted can run before or after
+                    // the organizations are bound.
                     this.Dispatcher.BeginInvoke(new Action(() =>
                     {
                         defaultOrgList.ItemsSource = App.TeamsUser.Organizations;
